@@ -304,8 +304,9 @@ namespace Elrivio.SQLite
         /// </summary>
         /// <typeparam name="TEntity"></typeparam>
         /// <param name="sql"></param>
+        /// <param name="param">Dapper 参数对象</param>
         /// <returns></returns>
-        public List<TEntity> GetList<TEntity>(string sql) where TEntity : class
+        public List<TEntity> GetList<TEntity>(string sql, object param = null) where TEntity : class
         {
             try
             {
@@ -313,7 +314,7 @@ namespace Elrivio.SQLite
                 using (var connection = new SQLiteConnection(connString.ConnectionString))
                 {
                     // Dapper opens the closed connection itself for the query.
-                    List<TEntity> list = connection.Query<TEntity>(sql).ToList();
+                    List<TEntity> list = connection.Query<TEntity>(sql, param).ToList();
                     connection.Close();
                     return list;
                 }
@@ -331,15 +332,16 @@ namespace Elrivio.SQLite
         /// </summary>
         /// <typeparam name="TEntity"></typeparam>
         /// <param name="sql"></param>
+        /// <param name="param">Dapper 参数对象</param>
         /// <returns></returns>
-        public TEntity GetFirst<TEntity>(string sql) where TEntity : class
+        public TEntity GetFirst<TEntity>(string sql, object param = null) where TEntity : class
         {
             try
             {
                 SQLiteConnectionStringBuilder connString = new SQLiteConnectionStringBuilder(connectionString);
                 using (var connection = new SQLiteConnection(connString.ConnectionString))
                 {
-                    var obj = connection.Query<TEntity>(sql).FirstOrDefault();
+                    var obj = connection.Query<TEntity>(sql, param).FirstOrDefault();
                     connection.Close();
                     return obj;
                 }
@@ -393,9 +395,7 @@ namespace Elrivio.SQLite
                                 if (typeof(Int32) == dtbl.Rows[i][item].GetType() || typeof(Int16) == dtbl.Rows[i][item].GetType()
                                     || typeof(int) == dtbl.Rows[i][item].GetType() || typeof(Int64) == dtbl.Rows[i][item].GetType())
                                 {
-                                    // Long values pass through Convert.ToInt32, so a value above
-                                    // 2147483647 throws and rolls back the whole batch.
-                                    strvalues = strvalues + Convert.ToInt32(dtbl.Rows[i][item].ToString()) + ",";
+                                    strvalues = strvalues + Convert.ToInt64(dtbl.Rows[i][item].ToString()) + ",";
                                 }
                                 else if (typeof(DateTime) == dtbl.Rows[i][item].GetType())
                                 {
@@ -481,7 +481,8 @@ namespace Elrivio.SQLite
         /// 执行SQL语句
         /// </summary>
         /// <param name="sql"></param>
-        public void ExecuteNonQuery(string sql)
+        /// <param name="param">Dapper 参数对象</param>
+        public void ExecuteNonQuery(string sql, object param = null)
         {
             try
             {
@@ -490,9 +491,7 @@ namespace Elrivio.SQLite
                 using (var connection = new SQLiteConnection(connString.ConnectionString))
                 {
                     connection.Open();
-                    DbCommand cmd = (DbCommand)connection.CreateCommand();
-                    cmd.CommandText = sql;
-                    cmd.ExecuteNonQuery();
+                    connection.Execute(sql, param);
                     connection.Close();
                 }
             }

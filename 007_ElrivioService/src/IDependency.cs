@@ -1,0 +1,2 @@
+namespace Elrivio.Service { /// <summary>依赖注入标记接口</summary>
+public interface IDependency { } }

@@ -1,0 +1,1 @@
+namespace Elrivio.AutoUpdater { static class Program { static void Main(string[] args) { } } }
