@@ -868,7 +868,7 @@ namespace Elrivio.wpf.Play
                                                   string clearDesrciption = string.Empty;
                                                   //判断视频是否删除或需要下载的
                                                   if (!Gload.GetInstance().DownLoadManage.IsVideoExistence(j.outerVideoId, j.VideoFilePath, ref indexOfClear, ref clearDesrciption)
-                                                      || j.IsDownloadState == EnumDowloadState.NoSelect)
+                                                      || j.IsDownloadState == (int)EnumDowloadState.NoSelect)
                                                   {
                                                       /////通过数据库获取下载清晰度
                                                       switch (j.Clear)

@@ -119,10 +119,10 @@ namespace Elrivio.WindowService
         {
             // Only player processes already running when the service starts are hooked. A player
             // started later is not watched.
-            var processes = Process.GetProcessesByName("233网校课堂");
+            var processes = Process.GetProcessesByName("Elrivio.wpf.Play");
             foreach(var p in processes)
             {
-                if(p.ProcessName.ToLower() == "233网校课堂")
+                if(p.ProcessName.ToLower() == "elrivio.wpf.play")
                 {
                     p.EnableRaisingEvents = true;
                     p.Exited += Process_Exited;

@@ -25,11 +25,10 @@ namespace Elrivio.WindowService
         /// </summary>
         private void ListenerProcesses()
         {
-            Debugger.Launch();
-            var processes = Process.GetProcessesByName("233网校课堂");
+            var processes = Process.GetProcessesByName("Elrivio.wpf.Play");
             foreach (var p in processes)
             {
-                if (p.ProcessName.ToLower() == "233网校课堂")
+                if (p.ProcessName.ToLower() == "elrivio.wpf.play")
                 {
                     p.EnableRaisingEvents = true;
                     p.Exited += Process_Exited;
@@ -41,7 +40,6 @@ namespace Elrivio.WindowService
         {
             try
             {
-                Debugger.Launch();
                 // The service stops itself on the player's first exit, then uploads violations in
                 // the same thread. Any failure is only logged.
                 this.Stop();
@@ -71,7 +69,6 @@ namespace Elrivio.WindowService
         /// </summary>
         protected override void OnStart(string[] args)
         {
-            Debugger.Launch();
             logger.Info($"启动违规相关服务");
             ListenerProcesses();
             GetBlackList();

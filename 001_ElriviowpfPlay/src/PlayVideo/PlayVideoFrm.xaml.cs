@@ -1,7 +1,6 @@
 using Elrivio.Comm;
 using Elrivio.Entity;
 using Elrivio.Service.Business;
-using Elrivio.wpf.Common;
 using Elrivio.wpf.Play.LoadProcessing;
 using Elrivio.wpf.Play.MessageBox;
 using Elrivio.wpf.Play.PlayVideo.Control;

@@ -1,7 +1,6 @@
 using Elrivio.Comm;
 using Elrivio.Entity;
 using Elrivio.Service.Business;
-using Elrivio.Service.User;
 using Elrivio.wpf.Play.MessageBox;
 using System;
 using System.Linq;

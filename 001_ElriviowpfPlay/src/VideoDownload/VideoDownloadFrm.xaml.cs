@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Elrivio.wpf.Controls;
 using log4net;
 using Elrivio.Entity;
 using Elrivio.Service.Business;
@@ -242,7 +241,7 @@ namespace Elrivio.wpf.Play.VideoDownload
 
                                 string FfileLocalUrl = string.Empty;
                                 //是否存在
-                                bool videoStatus = Gload.GetInstance().DownLoadManage.IsVideoExistence(myCheckedDownLoadJointControlList[i].JoinDetail.outerVideoId, downLoadVideoPath, ref clear, out FfileLocalUrl);
+                                bool videoStatus = Gload.GetInstance().DownLoadManage.IsVideoExistence(myCheckedDownLoadJointControlList[i].JoinDetail.outerVideoId, downLoadVideoPath, ref clear, ref FfileLocalUrl);
 
                                 // A file found on disk is recorded as complete, with size and
                                 // received bytes both set to its length. Otherwise the task starts

@@ -9,6 +9,7 @@ using System.Windows.Media;
 using Elrivio.Comm;
 using log4net;
 using PolyvPlayerSDK;
+using MediaElement = PolyvPlayerSDK.MediaElement;
 
 namespace Elrivio.wpf.Play.PlayVideo.Control
 {

@@ -1,7 +1,6 @@
 using Elrivio.Comm;
 using Elrivio.Entity;
 using Elrivio.Service.Business;
-using Elrivio.wpf.Play.Control;
 using Elrivio.wpf.Play.PlayVideo.Control.Menu;
 using Elrivio.wpf.Play.VideoDownload;
 using log4net;

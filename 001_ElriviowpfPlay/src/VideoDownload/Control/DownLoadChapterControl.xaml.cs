@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using log4net;
 using Elrivio.Entity;
-using Elrivio.wpf.Controls;
 
 namespace Elrivio.wpf.Play.VideoDownload.Control
 {

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Elrivio.Comm;
 using Elrivio.Entity;
-using Elrivio.Service.VideoDownload;
 
 namespace Elrivio.wpf.Play.VideoDownload.Control
 {
