@@ -241,7 +241,7 @@ namespace Elrivio.wpf.Play
                 {
                     // At the minimum size the content is pinned to 878, which is the 1040 window
                     // width less the 122 side bar, two 20 borders and 1040-122-40 = 878.
-                    if (ActualWidth == 1040 || ActualHeight == 700)
+                    if (ActualWidth == 1040 && ActualHeight == 700)
                     {
                         userControl.Width = 878;
                         return;

@@ -34,7 +34,7 @@ namespace Elrivio.SQLite
         /// <summary>
         /// 获取数据库连接字符
         /// </summary>
-        private string connectionString = @"Data Source=" + AppDomain.CurrentDomain.BaseDirectory + (ConfigurationManager.ConnectionStrings["SqlliteEF6"].ConnectionString ?? "");
+        private string connectionString = @"Data Source=" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.ConnectionStrings["SqlliteEF6"].ConnectionString ?? "");
 
         /// <summary>
         /// 构造函数，私有对象防止在外部创建对象
@@ -121,7 +121,7 @@ namespace Elrivio.SQLite
             {
                 // The definition file is deleted after use, so table creation from it happens once
                 // per file drop.
-                string strXMLFile = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "SQliteDataTabel.xml";
+                string strXMLFile = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "SQliteDataTabel.xml");
                 if (File.Exists(strXMLFile))
                 {
                     XmlDocument doc = new XmlDocument();
@@ -161,7 +161,7 @@ namespace Elrivio.SQLite
         /// </summary>
         private void UpdateSQlite()
         {
-            string strXMLFile = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "UpdateSQlite.xml";
+            string strXMLFile = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "UpdateSQlite.xml");
             if (File.Exists(strXMLFile))
             {
                 logger.Info("修改字段");

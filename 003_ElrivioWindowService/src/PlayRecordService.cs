@@ -43,7 +43,7 @@ namespace Elrivio.WindowService
         {
             // The folder sits under the service's own base directory. Creating it first lets the
             // watcher start even on a fresh install.
-            string dirPath = AppDomain.CurrentDomain.BaseDirectory + "PlayLog";
+            string dirPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlayLog");
             if(!Directory.Exists(dirPath))
             {
                 Directory.CreateDirectory(dirPath);
@@ -82,7 +82,7 @@ namespace Elrivio.WindowService
         private void ListenerPlayRecordDelete()
         {
             logger.Info($"开启监听播放记录删除");
-            string dirPath = AppDomain.CurrentDomain.BaseDirectory + "PlayLogDelete";
+            string dirPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlayLogDelete");
             if (!Directory.Exists(dirPath))
             {
                 Directory.CreateDirectory(dirPath);

@@ -35,7 +35,7 @@ namespace Elrivio.WindowService
                 // their API services from it. The log config is reloaded whenever the file
                 // changes.
                 Comm.IocContainer.GetInstance().Builder(typeof(Service.IDependency).Assembly);
-                XmlConfigurator.ConfigureAndWatch(new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "WindowServiceLog4Net.config"));
+                XmlConfigurator.ConfigureAndWatch(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WindowServiceLog4Net.config")));
 
                 ServiceBase[] ServicesToRun;
 

@@ -36,7 +36,7 @@ namespace Elrivio.Tests
             string folder = FreshInstall.NewFolder();
             if (dbFile == null)
             {
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SQliteDataTabel.xml"), folder + "SQliteDataTabel.xml");
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "SQliteDataTabel.xml"), folder + "SQliteDataTabel.xml");
             }
             else
             {

@@ -20,7 +20,7 @@ namespace Elrivio.Tests
     {
         public static readonly Lazy<LocalServiceDomain> Instance = new Lazy<LocalServiceDomain>(() =>
         {
-            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SQliteDataTabel.xml");
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "SQliteDataTabel.xml");
             Assert.True(File.Exists(shipped), "SQliteDataTabel.xml is not copied beside the binaries");
             string folder = FreshInstall.NewFolder();
             File.Copy(shipped, folder + "SQliteDataTabel.xml");

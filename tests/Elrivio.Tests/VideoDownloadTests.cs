@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Xml.Linq;
 using VideoCloud;
 using Xunit;
 
@@ -99,10 +98,6 @@ namespace Elrivio.Tests
 
         public VideoDownloadTests()
         {
-            // Mono 下测试域的基目录不以分隔符结尾，本域的库不会按随附表结构建表：按随附的语句建 DownloadItem
-            string createSql = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SQliteDataTabel.xml")).Descendants("Table")
-                .Single(t => (string)t.Element("TableName") == "DownloadItem").Element("CreateSql").Value;
-            DapperContext.GetInstance().ExecuteNonQuery(createSql.Replace("CREATE TABLE", "CREATE TABLE IF NOT EXISTS"));
             IocContainer.GetInstance().Builder(typeof(Elrivio.Service.IDependency).Assembly);
             service = IocContainer.GetInstance().Resolve<IDownloadItemService>();
             // Gload.DownLoadManage 与 LoginFrm 的用法

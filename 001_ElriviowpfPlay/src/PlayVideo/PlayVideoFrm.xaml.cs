@@ -382,7 +382,7 @@ namespace Elrivio.wpf.Play.PlayVideo
                     // With the main window minimized, the view is placed in the centre of the
                     // primary screen.
                     Top = (screenheight - this.Height) / 2;
-                    Left = (screenWidth - this.Height) / 2;
+                    Left = (screenWidth - this.Width) / 2;
                 }
             }
             catch (Exception ex)

@@ -234,6 +234,8 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                     // DownloadList is assumed to belong to the same class. An empty or null
                     // DownloadList throws here, and the error path returns an empty list.
                     classDetailList.MyClassId = this.DownloadList[0].MyClassId;
+                    classDetailList.Id = this.DownloadList[0].MyClassId;
+                    classDetailList.TeacherName = this.DownloadList[0].TeacherName;
                     classDetailList.MyClassName = this.DownloadList[0].MyClassName;
                     classDetailList.TeacherId = this.DownloadList[0].TeacherId;
                     classDetailList.YearTh = this.DownloadList[0].YearTh;

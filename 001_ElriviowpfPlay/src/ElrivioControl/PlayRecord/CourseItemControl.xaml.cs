@@ -52,7 +52,8 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
                     lblTeacheName.Content = "主讲:" + this.PlayRecord.TeacherName;
                     lblYearTh.Content = "年份:" + this.PlayRecord.YearTh;
                     lblCourse.Content = this.PlayRecord.DcourseName;
-                    // Both values are truncated to whole numbers for the progress bar.
+                    // Both values are stored as whole seconds and read back as integers for the
+                    // progress bar.
                     PlayRecordSchedule.Maximum = Convert.ToInt32(this.PlayRecord.VideoTime);
                     PlayRecordSchedule.Value = Convert.ToInt32(this.PlayRecord.Position);
                     // For example, a Position of 300 and a VideoTime of 1200 give 0.25, which is

@@ -285,9 +285,9 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
         {
             try
             {
-                // A start position is applied only when its hours, minutes or milliseconds are
-                // non-zero. The default zero leaves playback at the beginning.
-                if (StartPosition.Hours > 0 || StartPosition.Minutes > 0 || StartPosition.Milliseconds > 0)
+                // A start position is applied only when its hours, minutes, seconds or
+                // milliseconds are non-zero. The default zero leaves playback at the beginning.
+                if (StartPosition.Hours > 0 || StartPosition.Minutes > 0 || StartPosition.Seconds > 0 || StartPosition.Milliseconds > 0)
                 {
                     Media.Position = StartPosition;
                 }

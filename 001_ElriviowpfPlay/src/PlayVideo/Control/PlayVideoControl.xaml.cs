@@ -1767,10 +1767,10 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 vpr.TeacherId = this.CurrentPlayClass.teacherId;
                 vpr.YearTh = this.YearTh;
                 vpr.TeacherName = this.TeacherName;
-                // Position and length are saved as whole-second slider values, the format
-                // PlayRecordPosition is parsed from.
-                vpr.Position = this.videoSchedule.Value.ToString();
-                vpr.VideoTime = this.videoSchedule.Maximum.ToString();
+                // Position and length are saved as the slider values cut to whole seconds, the
+                // format PlayRecordPosition is parsed from.
+                vpr.Position = ((int)this.videoSchedule.Value).ToString();
+                vpr.VideoTime = ((int)this.videoSchedule.Maximum).ToString();
                 vpr.BitRate = playRet.ToString();
                 vpr.EndTime = this.EndTime;
                 vpr.JointIndex = this.CurrentPlayJoinIndex.ToString();

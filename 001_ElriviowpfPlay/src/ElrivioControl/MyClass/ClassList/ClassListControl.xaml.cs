@@ -56,8 +56,9 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
             try
             {
                 // The list is rebuilt from nothing each time, so a second Loaded event or a
-                // refresh never shows rows twice.
+                // refresh never shows rows twice, nor the error panel of an earlier failed load.
                 PanelControl.Children.Clear();
+                PanelErrorMsg.Visibility = Visibility.Collapsed;
                 bool isPanelErrorMsg = false;
                 // The callback is handed to LoadProcessingFrm and does not touch controls
                 // directly; every UI change inside it goes through the Dispatcher.
