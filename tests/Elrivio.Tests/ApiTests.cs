@@ -16,29 +16,24 @@ using Xunit;
 namespace Elrivio.Tests
 {
     /// <summary>
-    /// 在新安装目录的 AppDomain 里运行 ApiTests 中要读写本地库的测试体（Mono 下测试域的基目录拼不出库的路径），
-    /// 目录的 ApiServer 指向给定地址
+    /// ApiTests 读写本地库的测试体所在的安装目录，ApiServer 指向给定地址
     /// </summary>
-    public class ApiDomain : MarshalByRefObject
+    public static class ApiDomain
     {
         /// <summary>
         /// 指向学校服务器替身的安装目录
         /// </summary>
         public static readonly Lazy<string> OnlineFolder = new Lazy<string>(() => NewFolder(SchoolServerHost.Start(), null));
 
-        public static readonly Lazy<ApiDomain> Online = new Lazy<ApiDomain>(() => FreshInstall.Create<ApiDomain>(OnlineFolder.Value));
+        public static readonly Lazy<TestDomain> Online = new Lazy<TestDomain>(() => FreshInstall.Create<TestDomain>(OnlineFolder.Value));
 
         /// <summary>
-        /// 新安装目录；dbFile 不为空时带上这个数据库，否则带上随附的表结构
+        /// 新安装目录；dbFile 不为空时带上这个数据库
         /// </summary>
         public static string NewFolder(string apiServer, string dbFile)
         {
             string folder = FreshInstall.NewFolder();
-            if (dbFile == null)
-            {
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "SQliteDataTabel.xml"), folder + "SQliteDataTabel.xml");
-            }
-            else
+            if (dbFile != null)
             {
                 File.Copy(dbFile, folder + "Elrivio.db");
             }
@@ -47,23 +42,6 @@ namespace Elrivio.Tests
             ((XmlElement)doc.SelectSingleNode("/configuration/appSettings/add[@key='ApiServer']")).SetAttribute("value", apiServer);
             doc.Save(folder + "Elrivio.Tests.dll.config");
             return folder;
-        }
-
-        /// <summary>
-        /// 运行测试体，失败时返回异常文本
-        /// </summary>
-        public string Run(string body)
-        {
-            try
-            {
-                IocContainer.GetInstance().Builder(typeof(Elrivio.Service.IDependency).Assembly);
-                typeof(ApiTests).GetMethod(body, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-                return null;
-            }
-            catch (TargetInvocationException e)
-            {
-                return e.InnerException.ToString();
-            }
         }
     }
 
@@ -90,7 +68,7 @@ namespace Elrivio.Tests
 
         private static void Online(string body)
         {
-            Assert.Null(ApiDomain.Online.Value.Run(body));
+            Assert.Null(ApiDomain.Online.Value.Run(typeof(ApiTests).AssemblyQualifiedName, body));
         }
 
         [Fact]
@@ -223,7 +201,7 @@ namespace Elrivio.Tests
         {
             Online(nameof(FetchClassesBody));
             string offline = ApiDomain.NewFolder("http://127.0.0.1:1/", ApiDomain.OnlineFolder.Value + "Elrivio.db");
-            Assert.Null(FreshInstall.Create<ApiDomain>(offline).Run(nameof(ServeCacheOfflineBody)));
+            Assert.Null(FreshInstall.Create<TestDomain>(offline).Run(typeof(ApiTests).AssemblyQualifiedName, nameof(ServeCacheOfflineBody)));
         }
 
         private static void FetchClassesBody()

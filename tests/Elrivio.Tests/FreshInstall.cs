@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Elrivio.Comm;
 
 namespace Elrivio.Tests
 {
@@ -10,7 +12,7 @@ namespace Elrivio.Tests
     public static class FreshInstall
     {
         /// <summary>
-        /// 新建安装目录，复制程序集与配置（不含数据库和表结构文件）
+        /// 新建安装目录，复制程序集、配置与随附的表结构（不含数据库）
         /// </summary>
         public static string NewFolder()
         {
@@ -24,6 +26,7 @@ namespace Elrivio.Tests
                     File.Copy(file, folder + Path.GetFileName(file));
                 }
             }
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "SQliteDataTabel.xml"), folder + "SQliteDataTabel.xml");
             return folder;
         }
 
@@ -39,6 +42,26 @@ namespace Elrivio.Tests
             };
             AppDomain domain = AppDomain.CreateDomain("fresh-" + Guid.NewGuid().ToString("N"), null, setup);
             return (T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
+        }
+    }
+
+    /// <summary>
+    /// 在新安装目录的 AppDomain 里运行测试类的静态测试体（像程序一样先建容器），失败时返回异常文本
+    /// </summary>
+    public class TestDomain : MarshalByRefObject
+    {
+        public string Run(string testClass, string body)
+        {
+            try
+            {
+                IocContainer.GetInstance().Builder(typeof(Elrivio.Service.IDependency).Assembly);
+                Type.GetType(testClass).GetMethod(body, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                return null;
+            }
+            catch (TargetInvocationException e)
+            {
+                return e.InnerException.ToString();
+            }
         }
     }
 }

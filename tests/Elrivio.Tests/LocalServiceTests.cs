@@ -13,46 +13,18 @@ using Xunit;
 namespace Elrivio.Tests
 {
     /// <summary>
-    /// 在新安装目录的 AppDomain 里运行 LocalServiceTests 的测试体：目录里放随附的 SQliteDataTabel.xml，
-    /// 数据库由它新建（Mono 下测试 AppDomain 的基目录不以分隔符结尾，DapperContext 在本域拼出的库和表结构路径不对）
-    /// </summary>
-    public class LocalServiceDomain : MarshalByRefObject
-    {
-        public static readonly Lazy<LocalServiceDomain> Instance = new Lazy<LocalServiceDomain>(() =>
-        {
-            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "SQliteDataTabel.xml");
-            Assert.True(File.Exists(shipped), "SQliteDataTabel.xml is not copied beside the binaries");
-            string folder = FreshInstall.NewFolder();
-            File.Copy(shipped, folder + "SQliteDataTabel.xml");
-            return FreshInstall.Create<LocalServiceDomain>(folder);
-        });
-
-        /// <summary>
-        /// 运行测试体，失败时返回异常文本
-        /// </summary>
-        public string Run(string body)
-        {
-            try
-            {
-                IocContainer.GetInstance().Builder(typeof(Elrivio.Service.IDependency).Assembly);
-                typeof(LocalServiceTests).GetMethod(body, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-                return null;
-            }
-            catch (TargetInvocationException e)
-            {
-                return e.InnerException.ToString();
-            }
-        }
-    }
-
-    /// <summary>
     /// 本地服务：与播放器一样经 IocContainer 取得，读写由随附表结构新建的数据库
     /// </summary>
     public class LocalServiceTests
     {
+        /// <summary>
+        /// 由随附表结构新建数据库的安装目录
+        /// </summary>
+        private static readonly Lazy<TestDomain> Install = new Lazy<TestDomain>(() => FreshInstall.Create<TestDomain>(FreshInstall.NewFolder()));
+
         private static void Run(string body)
         {
-            Assert.Null(LocalServiceDomain.Instance.Value.Run(body));
+            Assert.Null(Install.Value.Run(typeof(LocalServiceTests).AssemblyQualifiedName, body));
         }
 
         private static T Resolve<T>()
