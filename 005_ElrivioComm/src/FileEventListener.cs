@@ -20,7 +20,7 @@ namespace Elrivio.Comm
         private FileSystemWatcher watcher;
 
         /// <summary>
-        /// 上一次通知的文件和时间，同一次写入引起的多个事件只通知一次
+        /// 上一次通知的文件和时间，同一次写入引起的多个事件只通知一次（Created 总是通知）
         /// </summary>
         private string lastPath = "";
         private DateTime lastTime = DateTime.MinValue;
@@ -59,7 +59,7 @@ namespace Elrivio.Comm
         {
             lock (watcher)
             {
-                if (e.FullPath == lastPath && (DateTime.Now - lastTime).TotalSeconds < 1)
+                if (e.ChangeType != WatcherChangeTypes.Created && e.FullPath == lastPath && (DateTime.Now - lastTime).TotalSeconds < 1)
                 {
                     return;
                 }

@@ -11,6 +11,11 @@ namespace Elrivio.VideoDownLoad
         public string ClassDetailId { get; set; }
 
         /// <summary>
+        /// 加入队列时的登录用户id
+        /// </summary>
+        public string UserId { get; set; }
+
+        /// <summary>
         /// 视频名称
         /// </summary>
         public string Name { get; set; }

@@ -240,7 +240,7 @@ namespace Elrivio.VideoDownLoad
         #region 下载、暂停、删除
 
         /// <summary>
-        /// 加入下载队列并开始下载，已在队列中的课程不再加入
+        /// 加入下载队列并开始下载，该用户已在队列中的课程不再加入，只恢复队列
         /// </summary>
         /// <param name="classDetailId">课程标识id</param>
         /// <param name="name">视频名称</param>
@@ -257,14 +257,17 @@ namespace Elrivio.VideoDownLoad
                 }
                 lock (queueLock)
                 {
-                    if (queue.Any(x => x.ClassDetailId == classDetailId)
-                        || downLoadFile != null && !downLoadFile.IsPause && !downLoadFile.IsDelete && downLoadFile.ClassDetailId == classDetailId)
+                    string userId = userInfo == null ? null : userInfo.UserId;
+                    if (queue.Any(x => x.ClassDetailId == classDetailId && x.UserId == userId)
+                        || downLoadFile != null && !downLoadFile.IsPause && !downLoadFile.IsDelete && downLoadFile.ClassDetailId == classDetailId && downLoadFile.UserId == userId)
                     {
+                        StartWork();
                         return;
                     }
                     queue.Add(new DownLoadFile
                     {
                         ClassDetailId = classDetailId,
+                        UserId = userId,
                         Name = name,
                         VideoID = outerVideoId,
                         BitRate = bitRate,
@@ -599,13 +602,13 @@ namespace Elrivio.VideoDownLoad
         }
 
         /// <summary>
-        /// 更新下载记录（课程标识id + 登录用户）：实际清晰度；下载完成时另记状态与大小
+        /// 更新下载记录（课程标识id + 加入队列时的登录用户）：实际清晰度；下载完成时另记状态与大小
         /// </summary>
         private void UpdateDownloadItem(DownLoadFile file, bool isCompleted, long totalBytes)
         {
             try
             {
-                if (userInfo == null)
+                if (file.UserId == null)
                 {
                     return;
                 }
@@ -614,12 +617,12 @@ namespace Elrivio.VideoDownLoad
                 if (isCompleted)
                 {
                     DapperContext.GetInstance().ExecuteNonQuery("UPDATE DownloadItem SET IsDownloadState=@IsDownloadState, VideoSize=@VideoSize, ReceiveBytes=@VideoSize, Clear=@Clear, UpdateTime=@UpdateTime WHERE ClassDetailId=@ClassDetailId AND UserId=@UserId",
-                        new { IsDownloadState = (int)EnumDownloadState.下载完成, VideoSize = totalBytes, Clear = clear, UpdateTime = updateTime, file.ClassDetailId, userInfo.UserId });
+                        new { IsDownloadState = (int)EnumDownloadState.下载完成, VideoSize = totalBytes, Clear = clear, UpdateTime = updateTime, file.ClassDetailId, file.UserId });
                 }
                 else
                 {
                     DapperContext.GetInstance().ExecuteNonQuery("UPDATE DownloadItem SET Clear=@Clear, UpdateTime=@UpdateTime WHERE ClassDetailId=@ClassDetailId AND UserId=@UserId",
-                        new { Clear = clear, UpdateTime = updateTime, file.ClassDetailId, userInfo.UserId });
+                        new { Clear = clear, UpdateTime = updateTime, file.ClassDetailId, file.UserId });
                 }
             }
             catch (Exception ex)

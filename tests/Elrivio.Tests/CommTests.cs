@@ -24,6 +24,13 @@ namespace Elrivio.Tests
             Assert.True(seen.TryTake(out path1, 10000));
             Assert.Equal(file, path1);
 
+            // 服务处理后删除，客户端半秒后再写一个：新文件也要通知
+            File.Delete(file);
+            Thread.Sleep(500);
+            File.Create(file).Close();
+            Assert.True(seen.TryTake(out path1, 10000));
+            Assert.Equal(file, path1);
+
             // 客户端不删除旧文件就再次 File.Create：同一路径要再通知一次
             Thread.Sleep(1500);
             while (seen.TryTake(out path1, 500)) { }

@@ -116,10 +116,10 @@ namespace Elrivio.Tests
         /// <summary>
         /// 像 VideoDownloadFrm 那样保存一条下载记录
         /// </summary>
-        private void SaveItem(string classDetailId, string vid, string clear)
+        private void SaveItem(string classDetailId, string vid, string clear, string user = null)
         {
             service.Save(new List<DownloadItem> { new DownloadItem { MyClassId = "c1", TeacherId = "t1", ClassDetailId = classDetailId, outerVideoId = vid,
-                Clear = clear, VideoFilePath = root, UserId = userId, EndTime = DateTime.Now.AddDays(30), AddTime = DateTime.Now, UpdateTime = DateTime.Now } });
+                Clear = clear, VideoFilePath = root, UserId = user ?? userId, EndTime = DateTime.Now.AddDays(30), AddTime = DateTime.Now, UpdateTime = DateTime.Now } });
         }
 
         private DownloadItem Item(string classDetailId)
@@ -139,8 +139,15 @@ namespace Elrivio.Tests
                 Assert.Equal(2, clear);
                 SaveItem("d1", Mp4Vid, "高清");
                 manage.AddDownLoadVideo("d1", "第一节", Mp4Vid, clear, root);
+                // 下载中换了学员登录（LoginFrm），他也下载这一课的标清：各自的记录各自标为下载完成
+                string otherUserId = Guid.NewGuid().ToString("N");
+                manage.userInfo = new User { UserId = otherUserId };
+                SaveItem("d1", Mp4Vid, "标清", otherUserId);
+                manage.AddDownLoadVideo("d1", "第一节", Mp4Vid, 1, root);
 
                 Assert.Equal("completed " + Mp4Vid + " True 4096", events.Next());
+                Assert.Equal("completed " + Mp4Vid + " True 6144", events.Next());
+                Assert.Equal(1, service.GetByMyClassIdAndTeacherID("c1", "t1", otherUserId).Single(x => x.ClassDetailId == "d1").IsDownloadState);
                 string folder = root + "video/" + Mp4Vid + "/";
                 Assert.Equal(File.ReadAllBytes(CloudData + "mp4/" + Mp4Vid.Substring(0, 32) + "_2.mp4"), File.ReadAllBytes(folder + Mp4Vid.Substring(0, 32) + "_2.mp4"));
                 DownloadItem item = Item("d1");
@@ -201,8 +208,22 @@ namespace Elrivio.Tests
 
                 Assert.Equal("pause", events.Next());
                 Assert.False(manage.IsDownLoad("d3"));
-                Assert.InRange(new FileInfo(file).Length, 0, 12287);
+                long paused = new FileInfo(file).Length;
+                Assert.InRange(paused, 0, 12287);
                 Assert.Equal(0, Item("d3").IsDownloadState);
+
+                // 退出登录（MainFrm）整体暂停，正在下载的课程留在队列里；下次登录自动下载再加入它时继续下载
+                manage.AddDownLoadVideo("d3", "第三节", Mp4Vid, 3, root);
+                for (int i = 0; i < 1000 && new FileInfo(file).Length == paused; i++)
+                {
+                    Thread.Sleep(10);
+                }
+                manage.PauseDownload();
+                Assert.Equal("pause", events.Next());
+                Assert.True(manage.IsDownLoad("d3"));
+                manage.AddDownLoadVideo("d3", "第三节", Mp4Vid, 3, root);
+                Assert.Equal("completed " + Mp4Vid + " True 12288", events.Next());
+                Assert.Equal(1, Item("d3").IsDownloadState);
             }
         }
 
