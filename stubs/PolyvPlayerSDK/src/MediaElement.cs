@@ -3,7 +3,8 @@
 // 打开的视频、播放状态与位置。
 //   PlayVideo 本地播放（playType 1）在 <目录>video/<vid>/ 下找 <vid 去掉末两位>_<码率>.mp4 或 .m3u8
 //   （下载 SDK 写下的文件名），时长取自 mp4 的 mvhd 或 m3u8 的 #EXTINF 之和；在线播放（playType 0）
-//   此处没有视频流，只记下码率，时长未知。
+//   此处没有视频流，从视频云替身（http://player.tormezo.net/videojson/<vid>.js，经 stubs/hosts）取视频信息，
+//   取不到时返回 -4，时长取自其中的 duration（秒）。
 //   Play、Pause、Close 与打开的结果都在调用返回之后（经 Dispatcher）才改变 MediaState 并触发事件，
 //   和真控件一样：调用方在调用后立刻读到的仍是旧状态。
 //   播放到时长末尾时记下 endPosition、转为暂停并触发 MediaEnded。
@@ -12,7 +13,9 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -257,6 +260,24 @@ namespace PolyvPlayerSDK
             }
             else
             {
+                // 在线播放：视频信息取自视频云（下载 SDK 读的同一地址），取不到时返回 -4；时长取自其中的 duration（秒）
+                string videoJson;
+                try
+                {
+                    using (WebClient client = new WebClient { Encoding = Encoding.UTF8 })
+                    {
+                        videoJson = client.DownloadString("http://player.tormezo.net/videojson/" + videoId + ".js");
+                    }
+                }
+                catch (WebException)
+                {
+                    return -4;
+                }
+                Match match = Regex.Match(videoJson, "\"duration\"\\s*:\\s*([0-9.]+)");
+                if (match.Success)
+                {
+                    length = TimeSpan.FromSeconds(double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture));
+                }
                 loadedRate = bitRate == 0 ? 1 : bitRate;
                 progress = 0;
             }

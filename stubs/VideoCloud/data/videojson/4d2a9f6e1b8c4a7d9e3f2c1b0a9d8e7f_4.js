@@ -2,6 +2,7 @@
   "outflow": false,
   "timeoutflow": false,
   "df_num": 2,
+  "duration": 16,
   "seed": 1,
   "hls": [
     "http://hls.tormezo.net/hls/4d2a9f6e1b8c4a7d9e3f2c1b0a9d8e7f_1.m3u8",

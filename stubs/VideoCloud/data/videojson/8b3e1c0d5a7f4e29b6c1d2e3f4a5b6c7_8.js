@@ -2,6 +2,7 @@
   "outflow": false,
   "timeoutflow": false,
   "df_num": 3,
+  "duration": 20,
   "seed": 0,
   "mp4": [
     "http://mpv.tormezo.net/mp4/8b3e1c0d5a7f4e29b6c1d2e3f4a5b6c7_1.mp4",

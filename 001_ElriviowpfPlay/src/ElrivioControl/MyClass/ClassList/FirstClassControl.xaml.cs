@@ -143,6 +143,8 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
                 }
                 else if (signFlag == 1)
                 {
+                    tblockTitle.Text = "查看班级";
+                    btnImg.Visibility = Visibility.Visible;
                     isSigned = true;
                     lblXieyi.Content = "";
                     lblXieyiName.Content = "";
