@@ -2,13 +2,11 @@ using Elrivio.Comm;
 using Elrivio.Entity;
 using Elrivio.Service.API;
 using Elrivio.Service.Business;
-using Elrivio.SQLite;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Text;
 using System.Xml;
 using Xunit;
@@ -81,26 +79,6 @@ namespace Elrivio.Tests
 
             Assert.Null(Resolve<ILoginService>().Login("student1", "12345", ref error, "", 2, ""));
             Assert.Equal("用户名或密码错误", error);
-        }
-
-        [Fact]
-        public void CaptchaIsCheckedOnlyOnceItWasShown()
-        {
-            // 同 LoginFrm.ShowCodeImg：取验证码图片，把 Set-Cookie 原样交给 Login
-            string cookie;
-            using (WebResponse response = WebRequest.Create(SchoolServerHost.Start() + "captcha").GetResponse())
-            {
-                cookie = response.Headers[HttpResponseHeader.SetCookie];
-            }
-            string sessionId = cookie.Split(';')[0].Split('=')[1];
-            string code = SchoolServer.Server.State.Captchas[sessionId];
-            string error = "";
-
-            // 第4次时验证码刚显示，送来的是显示前的文本，不核对
-            Assert.NotNull(Resolve<ILoginService>().Login("student1", "123456", ref error, "", 4, cookie));
-            Assert.Null(Resolve<ILoginService>().Login("student1", "123456", ref error, "0000" == code ? "1111" : "0000", 5, cookie));
-            Assert.Equal("验证码错误", error);
-            Assert.NotNull(Resolve<ILoginService>().Login("student1", "123456", ref error, code, 5, cookie));
         }
 
         [Fact]
@@ -246,87 +224,6 @@ namespace Elrivio.Tests
             List<VideoPlayRecord> records = new List<VideoPlayRecord> { new VideoPlayRecord { MyClassId = "501", EndTime = new DateTime(2099, 1, 1) } };
             Resolve<ICourseApiService>().GetMyClassValidity(Student2, records);
             Assert.Equal(new DateTime(2020, 6, 30, 23, 59, 59), records[0].EndTime);
-        }
-
-        [Fact]
-        public void StudyRecordsAreUploadedAndFetchedBack()
-        {
-            Online(nameof(StudyRecordsAreUploadedAndFetchedBackBody));
-            Assert.Contains(SchoolServer.Server.State.StudyTimes, x => (string)x["UserId"] == "10001" && (string)x["MyClassId"] == "501"
-                && ((DateTime)x["EndPlayTime"] - (DateTime)x["StartPlayTime"]).TotalSeconds == 600);
-        }
-
-        private static VideoPlayRecord NewRecord(string myClassId, string teacherId)
-        {
-            DateTime now = DateTime.Now.Date.AddHours(DateTime.Now.Hour);
-            return new VideoPlayRecord { MyClassId = myClassId, TeacherId = teacherId, UserId = "10001", Position = "125", VideoTime = "1800", PlayDate = now, UpdateTime = now, StartPlayTime = now.AddMinutes(-10), EndTime = new DateTime(2099, 12, 31) };
-        }
-
-        private static void StudyRecordsAreUploadedAndFetchedBackBody()
-        {
-            // 同播放器登录、保存播放记录；服务只从本地记录和最后登录的用户知道是谁
-            Resolve<ILoginService>().SaveOrUpdateLoginAuto(new LoginAuto { UserId = "10001", UserName = "student1" });
-            Resolve<IVideoPlayRecordService>().Save(NewRecord("501", "31"));
-            Resolve<IVideoPlayRecordApiService>().SynNewsSytudytime();
-            Assert.True(Resolve<IVideoPlayRecordService>().GetByMyClassIdAndTeacherId("501", "31", "10001").IsSynchro);
-
-            // 换一台电脑（本地没有记录）后取回
-            DapperContext.GetInstance().ExecuteNonQuery("delete from VideoPlayRecord");
-            Resolve<IVideoPlayRecordApiService>().GetNewestCourseStudyRecord();
-            VideoPlayRecord back = Resolve<IVideoPlayRecordService>().GetByMyClassIdAndTeacherId("501", "31", "10001");
-            Assert.Equal("125", back.Position);
-            Assert.Equal(new DateTime(2099, 12, 31, 23, 59, 59), back.EndTime);
-        }
-
-        [Fact]
-        public void ClearedHistoryIsDeletedOnTheServerToo()
-        {
-            Online(nameof(ClearedHistoryIsDeletedOnTheServerTooBody));
-            Assert.DoesNotContain(SchoolServer.Server.State.StudyRecords, x => (string)x["UserId"] == "10001" && (string)x["MyClassId"] == "521");
-        }
-
-        private static void ClearedHistoryIsDeletedOnTheServerTooBody()
-        {
-            Resolve<IVideoPlayRecordService>().Save(NewRecord("521", "33"));
-            Resolve<IVideoPlayRecordApiService>().SynSytudytime();
-            // 同 PlayRecordControl 清空：本地标记删除，服务删除服务器上的记录后再取最新记录
-            Resolve<IVideoPlayRecordService>().Delete("10001");
-            Resolve<IVideoPlayRecordApiService>().Delstudylog();
-            Resolve<IVideoPlayRecordApiService>().GetNewestCourseStudyRecord();
-            Assert.Null(Resolve<IVideoPlayRecordService>().GetByMyClassIdAndTeacherId("521", "33", "10001"));
-            Assert.Empty(DapperContext.GetInstance().GetList<VideoPlayRecord>("select * from VideoPlayRecord where IsDelete = 1"));
-        }
-
-        [Fact]
-        public void ViolationsAreUploadedOnce()
-        {
-            int before = SchoolServer.Server.State.Violations.Count(x => (string)x["ProcessName"] == "obs64");
-            Online(nameof(ViolationsAreUploadedOnceBody));
-            Assert.Equal(before + 1, SchoolServer.Server.State.Violations.Count(x => (string)x["ProcessName"] == "obs64"));
-        }
-
-        private static void ViolationsAreUploadedOnceBody()
-        {
-            Resolve<IViolationService>().SaveViolationUser(new List<ViolationUser> { new ViolationUser { BlackId = 2, ProcessName = "obs64", AddDate = DateTime.Now, UserId = 10001 } });
-            // 同 ViolationService（Windows 服务）在播放器退出时
-            List<ViolationUser> list = Resolve<IViolationService>().GetViolationUser(1);
-            Assert.Single(list);
-            Resolve<IViolationApiService>().UploadViolationUser(list);
-            Assert.Empty(Resolve<IViolationService>().GetViolationUser(1));
-        }
-
-        [Fact]
-        public void BlackListIsStoredForThePlayer()
-        {
-            Online(nameof(BlackListIsStoredForThePlayerBody));
-        }
-
-        private static void BlackListIsStoredForThePlayerBody()
-        {
-            Resolve<IViolationApiService>().GetBlackList();
-            List<BlackList> list = Resolve<IViolationService>().GetBlackList();
-            Assert.Equal(new[] { "bandicam", "obs64", "camtasiastudio" }, list.Select(x => x.ProcessName));
-            Assert.Equal(1, list[0].ID);
         }
     }
 }

@@ -58,17 +58,6 @@ namespace VideoCloud
             }
         }
 
-        /// <summary>
-        /// 收到的错误日志（POST 正文）
-        /// </summary>
-        public static string[] GetErrorLogs()
-        {
-            lock (errorLogs)
-            {
-                return errorLogs.ToArray();
-            }
-        }
-
         private static void Listen(HttpListener current)
         {
             while (current.IsListening)
