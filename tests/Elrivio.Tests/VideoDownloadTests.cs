@@ -122,9 +122,9 @@ namespace Elrivio.Tests
                 Clear = clear, VideoFilePath = root, UserId = user ?? userId, EndTime = DateTime.Now.AddDays(30), AddTime = DateTime.Now, UpdateTime = DateTime.Now } });
         }
 
-        private DownloadItem Item(string classDetailId)
+        private DownloadItem Item(string classDetailId, string user = null)
         {
-            return service.GetByMyClassIdAndTeacherID("c1", "t1", userId).Single(x => x.ClassDetailId == classDetailId);
+            return service.GetByMyClassIdAndTeacherID("c1", "t1", user ?? userId).Single(x => x.ClassDetailId == classDetailId);
         }
 
         [Fact]
@@ -147,7 +147,7 @@ namespace Elrivio.Tests
 
                 Assert.Equal("completed " + Mp4Vid + " True 4096", events.Next());
                 Assert.Equal("completed " + Mp4Vid + " True 6144", events.Next());
-                Assert.Equal(1, service.GetByMyClassIdAndTeacherID("c1", "t1", otherUserId).Single(x => x.ClassDetailId == "d1").IsDownloadState);
+                Assert.Equal(1, Item("d1", otherUserId).IsDownloadState);
                 string folder = root + "video/" + Mp4Vid + "/";
                 Assert.Equal(File.ReadAllBytes(CloudData + "mp4/" + Mp4Vid.Substring(0, 32) + "_2.mp4"), File.ReadAllBytes(folder + Mp4Vid.Substring(0, 32) + "_2.mp4"));
                 DownloadItem item = Item("d1");

@@ -1,12 +1,11 @@
 // 替身：视频云（此处拿不到）。004_MireMex/src/DownLoadVideo.cs 按固定域名访问它：
 //   GET  http://player.tormezo.net/videojson/{vid}.js   视频信息 JSON（整段正文即 JSON 对象）
 //   GET  mp4 / m3u8 / ts 包地址（来自视频信息 JSON，域名 mpv.tormezo.net、hls.tormezo.net）
-//   POST http://api.tormezo.net/v2/elog/{user_id}/store 错误日志（只存在内存里，回 {"code":200}）
+//   POST http://api.tormezo.net/v2/elog/{user_id}/store 错误日志（收下后不保存，回 {"code":200}）
 // 数据是 stubs/VideoCloud/data/ 下的文件（构建时复制到输出目录的 VideoCloudData/），按 URL 路径取用；
 // 文件支持 Range（206），并按固定速度发送，好让一次下载持续一小会儿（可以在中途暂停）。
 // 运行时用 stubs/hosts 把这些域名指到 127.0.0.1，本程序监听 80 端口（需 root），见 README。
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -30,7 +29,6 @@ namespace VideoCloud
 
         private static HttpListener listener;
         private static string dataPath;
-        private static readonly List<string> errorLogs = new List<string>();
 
         /// <summary>
         /// 启动：dataPath 为空时用程序目录下的 VideoCloudData
@@ -85,11 +83,7 @@ namespace VideoCloud
                 {
                     using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     {
-                        string body = reader.ReadToEnd();
-                        lock (errorLogs)
-                        {
-                            errorLogs.Add(path + " " + body);
-                        }
+                        reader.ReadToEnd();
                     }
                     WriteText(response, 200, "{\"code\":200}");
                     return;
