@@ -388,10 +388,9 @@ namespace Elrivio.SQLite
                             cmd.Parameters.Clear();
                             foreach (var item in colToAdd)
                             {
-                                // Only int, short, long, DateTime, string and bool values produce
-                                // a value; any other type, and a null (DBNull) cell, adds nothing,
-                                // so the value count can fall short of the column count and that
-                                // row's insert fails.
+                                // int, short, long, DateTime and bool values are written into the
+                                // SQL text; a null (DBNull) cell is written as null, and strings and
+                                // any other type (double, decimal, ...) are bound as parameters.
                                 if (typeof(Int32) == dtbl.Rows[i][item].GetType() || typeof(Int16) == dtbl.Rows[i][item].GetType()
                                     || typeof(int) == dtbl.Rows[i][item].GetType() || typeof(Int64) == dtbl.Rows[i][item].GetType())
                                 {
@@ -403,8 +402,8 @@ namespace Elrivio.SQLite
                                 }
                                 else if (typeof(string) == dtbl.Rows[i][item].GetType())
                                 {
-                                    // Strings are the only bound values; the name restarts at @p0
-                                    // on every row because Parameters was cleared above.
+                                    // The parameter name restarts at @p0 on every row because
+                                    // Parameters was cleared above.
                                     string paramName = "@p" + paramIndex++;
                                     strvalues = strvalues + paramName + ",";
                                     cmd.Parameters.Add(new SQLiteParameter(paramName, Convert.ToString(dtbl.Rows[i][item].ToString())));
@@ -413,6 +412,16 @@ namespace Elrivio.SQLite
                                 {
                                     // Booleans are written as quoted '1' or '0'.
                                     strvalues = strvalues + "'" + Convert.ToInt32(dtbl.Rows[i][item]) + "',";
+                                }
+                                else if (dtbl.Rows[i][item] == DBNull.Value)
+                                {
+                                    strvalues = strvalues + "null,";
+                                }
+                                else
+                                {
+                                    string paramName = "@p" + paramIndex++;
+                                    strvalues = strvalues + paramName + ",";
+                                    cmd.Parameters.Add(new SQLiteParameter(paramName, dtbl.Rows[i][item]));
                                 }
                             }
                             // Drops the trailing comma; with no column written this yields
@@ -423,13 +432,13 @@ namespace Elrivio.SQLite
                             cmd.ExecuteNonQuery();
                         }
                         // One commit for all rows: any failing row rolls back every earlier row in
-                        // this call, and the error is logged rather than thrown.
+                        // this call, and the error is logged and thrown to the caller.
                         DbTransaction.Commit();
                     }
                     catch (Exception e)
                     {
                         DbTransaction.Rollback();
-                        logger.Error(e + "\r\n " + strSql);
+                        throw;
                     }
                     connection.Close();
                 }
@@ -437,6 +446,7 @@ namespace Elrivio.SQLite
             catch (Exception e)
             {
                 logger.Error(e + "\r\n " + strSql);
+                throw;
             }
         }
 
@@ -456,7 +466,8 @@ namespace Elrivio.SQLite
             props = props.Where(x => x.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.Schema.NotMappedAttribute), false).Length == 0
                 && x.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedAttribute), false).Length == 0).ToArray();
             columnNameList = props.Select(p => p.Name).ToList();
-            dt.Columns.AddRange(props.Select(p => new DataColumn(p.Name, p.PropertyType)).ToArray());
+            // DataColumn takes no Nullable<T>: an optional value column uses T and holds DBNull for null.
+            dt.Columns.AddRange(props.Select(p => new DataColumn(p.Name, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType)).ToArray());
             if (collection.Count() > 0)
             {
                 // Count() and ElementAt(i) re-walk a lazy sequence on every pass, so a non-list
@@ -497,8 +508,8 @@ namespace Elrivio.SQLite
             }
             catch (Exception e)
             {
-                // Errors are logged, not thrown; callers get no failure signal.
                 logger.Error(e + "\r\n " + sql);
+                throw;
             }
         }
 

@@ -20,6 +20,8 @@ namespace Elrivio.Tests
         public long Size { get; set; }
         public bool Done { get; set; }
         public DateTime AddTime { get; set; }
+        public double Rate { get; set; }
+        public long? ParentId { get; set; }
         [NotMapped]
         public List<string> Children { get; set; } = new List<string>();
     }
@@ -71,12 +73,12 @@ namespace Elrivio.Tests
         public void BulkCopyWritesRowsThatGetListAndGetFirstReadBack()
         {
             DapperContext db = DapperContext.GetInstance();
-            db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS TestRow (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name TEXT, Size INTEGER, Done INTEGER, AddTime DATETIME)");
+            db.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS TestRow (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name TEXT NOT NULL, Size INTEGER, Done INTEGER, AddTime DATETIME, Rate REAL, ParentId INTEGER)");
             db.ExecuteNonQuery("DELETE FROM TestRow");
             DateTime now = new DateTime(2026, 12, 13, 8, 30, 0);
             db.SqlBulkCopyByDatatable("TestRow", new List<TestRow>
             {
-                new TestRow { Name = "a", Size = 3L * 1024 * 1024 * 1024, Done = true, AddTime = now },
+                new TestRow { Name = "a", Size = 3L * 1024 * 1024 * 1024, Done = true, AddTime = now, Rate = 1.5, ParentId = 7 },
                 new TestRow { Name = "b'c", Size = 1, AddTime = now }
             });
 
@@ -85,6 +87,13 @@ namespace Elrivio.Tests
             Assert.Equal(3L * 1024 * 1024 * 1024, rows[0].Size);
             Assert.True(rows[0].Done);
             Assert.Equal(now, rows[1].AddTime);
+            Assert.Equal(1.5, rows[0].Rate);
+            Assert.Equal(7L, rows[0].ParentId);
+            Assert.Null(rows[1].ParentId);
+
+            // 有一行写入失败时整批回滚，并把错误抛给调用者
+            Assert.ThrowsAny<Exception>(() => db.SqlBulkCopyByDatatable("TestRow", new List<TestRow> { new TestRow { Name = "x" }, new TestRow { Name = null } }));
+            Assert.Equal(2, db.GetList<TestRow>("select * from TestRow").Count);
 
             db.ExecuteNonQuery("UPDATE TestRow SET Done = 1 WHERE Name = @name", new { name = "b'c" });
             TestRow first = db.GetFirst<TestRow>("select * from TestRow where Name = @name", new { name = "b'c" });
