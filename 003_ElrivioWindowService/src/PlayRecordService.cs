@@ -56,11 +56,11 @@ namespace Elrivio.WindowService
 
         private void FileEventListener_FileCreatedEvent(string filePath)
         {
-            try
+            // Each signal file causes one upload of the newest study time. The file is removed
+            // afterwards so handled signals do not pile up in the folder.
+            Task.Run(() =>
             {
-                // Each signal file causes one upload of the newest study time. The file is removed
-                // afterwards so handled signals do not pile up in the folder.
-                Task.Run(() =>
+                try
                 {
                     logger.Info($"上传最新听课记录");
                     IocContainer.GetInstance().Resolve<IVideoPlayRecordApiService>().SynNewsSytudytime();
@@ -68,12 +68,12 @@ namespace Elrivio.WindowService
                     {
                         File.Delete(filePath);
                     }
-                });
-            }
-            catch (Exception ex)
-            {
-                logger.Error(ex);
-            }
+                }
+                catch (Exception ex)
+                {
+                    logger.Error(ex);
+                }
+            });
         }
 
         /// <summary>
@@ -95,9 +95,9 @@ namespace Elrivio.WindowService
         private void FileEventListenerDelete_FileCreatedEvent(string filePath)
         {
             logger.Info($"删除播放记录后，开始同步最新播放记录");
-            try
+            Task.Run(() =>
             {
-                Task.Run(() =>
+                try
                 {
                     // Local study logs are cleared before the newest records are fetched back from
                     // the server.
@@ -107,12 +107,12 @@ namespace Elrivio.WindowService
                     {
                         File.Delete(filePath);
                     }
-                });
-            }
-            catch (Exception ex)
-            {
-                logger.Error(ex);
-            }
+                }
+                catch (Exception ex)
+                {
+                    logger.Error(ex);
+                }
+            });
         }
 
         private void ListenerProcesses()
@@ -132,12 +132,11 @@ namespace Elrivio.WindowService
 
         private void Process_Exited(object sender, EventArgs e)
         {
-            try
+            // The service stops itself on the player's first exit, once the sync below is done,
+            // so the host process does not end before the last upload.
+            Task.Run(() =>
             {
-                // The service stops itself on the player's first exit, and the sync below is the
-                // last work it starts.
-                this.Stop();
-                Task.Run(() =>
+                try
                 {
                     // The upload comes before clearing the local logs, so records are deleted only
                     // after being sent. With no network both steps are skipped and the logs are
@@ -148,12 +147,13 @@ namespace Elrivio.WindowService
                         IocContainer.GetInstance().Resolve<IVideoPlayRecordApiService>().SynSytudytime();
                         IocContainer.GetInstance().Resolve<IVideoPlayRecordApiService>().Delstudylog();
                     }
-                });
-            }
-            catch (Exception ex)
-            {
-                logger.Error(ex);
-            }
+                    this.Stop();
+                }
+                catch (Exception ex)
+                {
+                    logger.Error(ex);
+                }
+            });
         }
 
         private void SynCourseStudyRecord()

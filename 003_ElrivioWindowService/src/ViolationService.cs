@@ -14,7 +14,7 @@ namespace Elrivio.WindowService
     /// </summary>
     internal class ViolationService : ServiceBase
     {
-        private ILog logger = LogManager.GetLogger(typeof(PlayRecordService));
+        private ILog logger = LogManager.GetLogger(typeof(ViolationService));
         public ViolationService()
         {
             InitializeComponent();
@@ -40,9 +40,9 @@ namespace Elrivio.WindowService
         {
             try
             {
-                // The service stops itself on the player's first exit, then uploads violations in
-                // the same thread. Any failure is only logged.
-                this.Stop();
+                // On the player's first exit the violations are uploaded, then the service stops
+                // itself, so the host process does not end before the upload. Any failure is only
+                // logged.
                 logger.Info($"获取违规信息 ");
                 var list = IocContainer.GetInstance().Resolve<IViolationService>().GetViolationUser(1);
                 // Nothing is sent when no violations are recorded.
@@ -51,6 +51,7 @@ namespace Elrivio.WindowService
                     logger.Info($"进程终止***上传违规信息 ");
                     IocContainer.GetInstance().Resolve<IViolationApiService>().UploadViolationUser(list);
                 }
+                this.Stop();
             }
             catch (Exception ex)
             {
