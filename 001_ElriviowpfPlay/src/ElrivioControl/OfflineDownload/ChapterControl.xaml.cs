@@ -100,7 +100,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
             try
             {
                 // Three states: never built, so build; shown, so collapse; hidden, so rebuild from
-                // the store and expand to the saved height.
+                // the store and expand to the summed item height.
                 if (panelCourseJoint.Children.Count == 0)
                 {
                     LoadJoint();
@@ -167,7 +167,8 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                 background.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/com_list_ico_down.png"));
                 btnItemImage.Background = background;
                 // Only items of this chapter are shown, in ascending Orders; each item control
-                // still receives the whole list.
+                // still receives the whole list. The height is summed afresh for each build.
+                height = 0;
                 DownloadList.Where(x => x.ChapterID == ChapterID).OrderBy(x=>x.Orders).ToList().ForEach(x => {
                     JointControl _jointControl = new JointControl();
                     _jointControl.DownLoadJoint = x;
@@ -218,8 +219,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         {
             try
             {
-                // Acts only on an expanded chapter that has items, keeping its measured height for
-                // the next expansion.
+                // Acts only on an expanded chapter that has items.
                 if (panelCourseJoint.Visibility == Visibility.Visible&&panelCourseJoint.Children.Count>0)
                 {
                     height = panelCourseJoint.DesiredSize.Height;

@@ -20,8 +20,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         private ILog logger = LogManager.GetLogger(typeof(ItemOfflineCourse));
         /// <summary>
         /// Download events come from the shared manager and reach every item, whatever course it
-        /// shows. Handlers are added only here and removed on Unloaded, so an item that is unloaded
-        /// and shown again no longer gets progress, error, completion or bit-rate updates.
+        /// shows. Handlers are removed on Unloaded and added again on Loaded.
         /// </summary>
         public ItemOfflineCourse()
         {
@@ -91,6 +90,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         {
             // Labels are filled on Loaded rather than in the constructor because DownloadList is
             // set after construction.
+            // The download handlers are removed first, so they are never added twice.
+            DownLoadDisposeEvent();
+            Gload.GetInstance().DownLoadManage.OnDownloadProgress += DownLoadManage_OnDownloadProgress;
+            Gload.GetInstance().DownLoadManage.OnDownloadCompleted += DownLoadManage_OnDownloadCompleted;
+            Gload.GetInstance().DownLoadManage.OnErrorInfo += DownLoadManage_OnErrorInfo;
+            Gload.GetInstance().DownLoadManage.OnCurrentBitRateEvent += DownLoadManage_OnCurrentBitRateEvent;
             LoadCourse();
         }
         /// <summary>
@@ -121,7 +126,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                                {
                                    if (x.IsDownloadState == (int)EnumDownloadState.下载完成)
                                    {
-                                       downloadedCount++;
+                                       Interlocked.Increment(ref downloadedCount);
                                    }
                                }
                            });
@@ -276,7 +281,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                                 // successful completion gives 5 of 5 and the state becomes "下载完成".
                                 if (downloadedCount < DownloadList.Count & status)
                                 {
-                                    downloadedCount++;
+                                    Interlocked.Increment(ref downloadedCount);
                                     lblDownloadMsg.Content = $"共{DownloadList.Count}个视频，已完成{ downloadedCount}个";
                                 }
                                 if (downloadedCount == DownloadList.Count)

@@ -165,10 +165,9 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                                         playfrm.Close();
                                     }
                                 }
-                                // An empty ClassDetailList from the error path gives a null
-                                // MyClassChapter here. The resulting exception is caught and
-                                // logged, and nothing plays.
-                                ClassChapter classChapter = classDetailList.MyClassChapter.FirstOrDefault(x => x.ChapterID == DownLoadJoint.ChapterID);
+                                // An empty ClassDetailList from the error path has a null
+                                // MyClassChapter, so no chapter is found and nothing plays.
+                                ClassChapter classChapter = classDetailList.MyClassChapter?.FirstOrDefault(x => x.ChapterID == DownLoadJoint.ChapterID);
                                 ClassDetail classDetail = (classChapter != null) ? classChapter.MyClassDetail.FirstOrDefault(k => k.ClassDetailId == DownLoadJoint.ClassDetailId) : null;
                                 // If the chapter or lesson is not found in the list, nothing
                                 // happens and the main window stays visible.
@@ -547,6 +546,13 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                     {
                         this.Dispatcher.Invoke(() =>
                         {
+                            // A failed download puts the row back to paused, as an error does.
+                            if (!status)
+                            {
+                                this.IsDownloadState = false;
+                                this.UpdateDownloadButton(IsDownloadState);
+                                return;
+                            }
                             if (totalBytes > 0)
                             {
                                 this.lblDownloadSize.Content = (double.Parse("0" + totalBytes) / 1024.0 / 1024.0).ToString("0.00") + "Mb";
@@ -672,7 +678,8 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
             try
             {
                 // Attaches the handlers before the download is added so the first events are not
-                // missed. If this row already had them attached, they are attached again.
+                // missed. Any already attached are detached first, so none is attached twice.
+                this.DownLoadDisposeEvent();
                 this.DownLoadRegistrationEvent();
                 string directoryName = string.Empty;
                 // directoryName is only here as the ref out-value and is not used afterwards.
@@ -826,9 +833,9 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                 {
                     //暂停下载(当前是暂停状态)
                     ImageBrush brush = new ImageBrush();
-                    brush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/download_ico_play_min_hover.png"));
+                    brush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/download_ico_play_min.png"));
                     this.btnDownload.Background = brush;
-                    this.btnDownload.Tag = "/Resources/download_ico_play_min.png";
+                    this.btnDownload.Tag = "/Resources/download_ico_play_min_hover.png";
                     this.btnDownload.ToolTip = "开始下载";
                 }
                 else

@@ -44,6 +44,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
             {
                 downloadList.Clear();
                 btnClear.IsEnabled = true;
+                panelContrl.IsEnabled = true;
                 panelContrl.Children.Clear();
 
                 LoadProcessingFrm.Show(Gload.GetInstance().MainFrm, () =>
@@ -188,8 +189,8 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                         });
 
                         // Stored rows are removed only after every video delete call has been
-                        // made.
-                        IocContainer.GetInstance().Resolve<Service.Business.IDownloadItemService>().DeleteALL();
+                        // made, and only the listed rows whose videos were deleted above.
+                        downloadList.ForEach(x => IocContainer.GetInstance().Resolve<Service.Business.IDownloadItemService>().DeleteById(x.Id));
                     }, "正在玩命删除教程，请稍后...");
                     panelContrl.Children.Clear();
                     // The view stays disabled with the empty message until it is rebuilt. The

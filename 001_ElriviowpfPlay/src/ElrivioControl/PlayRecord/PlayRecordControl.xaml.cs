@@ -216,6 +216,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
         {
             try
             {
+                // The refresh event removed on unload is added again here, removed first so it
+                // is never added twice.
+                GloadEvent.ReRefreshPlayRecordEvent -= GloadEvent_ReRefreshPlayRecordEvent;
+                GloadEvent.ReRefreshPlayRecordEvent += GloadEvent_ReRefreshPlayRecordEvent;
                 //加载播放记录
                 LoadVideoPlayRecord();
             }
@@ -233,7 +237,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
         {
             try
             {
-                // Pairs with the subscription made in RegistrationEvent.
+                // Pairs with the subscription made in RegistrationEvent and again in Loaded.
                 GloadEvent.ReRefreshPlayRecordEvent -= GloadEvent_ReRefreshPlayRecordEvent;
             }
             catch (Exception ex)
