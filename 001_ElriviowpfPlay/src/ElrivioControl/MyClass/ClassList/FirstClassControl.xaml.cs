@@ -4,6 +4,7 @@ using Elrivio.Service.Business;
 using log4net;
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
@@ -18,6 +19,11 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
     public partial class FirstClassControl : UserControl
     {
         private ILog logger = LogManager.GetLogger(typeof(FirstClassControl));
+        /// <summary>
+        /// 释放GDI位图句柄
+        /// </summary>
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         /// <summary>
         /// Each instance gets its own GUID, so rows can be told apart even when two show the same
         /// class.
@@ -123,10 +129,13 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
                 if (image != null)
                 {
                     System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(image);
-                    // GetHbitmap returns a GDI handle that is never released here, so each cover
-                    // image load holds one GDI handle.
-                    pictureBoxImg.Source = Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    // The BitmapSource keeps its own copy of the pixels, so the GDI handle that
+                    // GetHbitmap returns and both source images are released right after.
+                    IntPtr hBitmap = bmp.GetHbitmap();
+                    pictureBoxImg.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    DeleteObject(hBitmap);
                     bmp.Dispose();
+                    image.Dispose();
                 }
                 // The agreement flag works this way: 0 means not signed and shows the sign button,
                 // 1 means signed but with no agreement to show, and above 1 means signed with a
@@ -211,11 +220,11 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
                         {
                             // After a confirmed signature the class is fetched again, so its
                             // agreement flag and labels are up to date. If the fetch returns null,
-                            // ClassInfo stays null and later clicks on this row throw into the
-                            // catch.
-                            ClassInfo = IocContainer.GetInstance().Resolve<IClassListService>().GetByMyClassId(ClassInfo.MyClassId, Gload.GetInstance().UserInfo.UserId);
-                            if (ClassInfo != null)
+                            // the row keeps its earlier class info.
+                            ClassInfo classInfo = IocContainer.GetInstance().Resolve<IClassListService>().GetByMyClassId(ClassInfo.MyClassId, Gload.GetInstance().UserInfo.UserId);
+                            if (classInfo != null)
                             {
+                                ClassInfo = classInfo;
                                 LoadCourseInfo();
                             }
                         }

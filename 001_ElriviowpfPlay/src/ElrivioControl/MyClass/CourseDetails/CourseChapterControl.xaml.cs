@@ -56,6 +56,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
 
         public string ParentClassid { get; set; }
 
+        /// <summary>
+        /// 课件是否已加载（行在后台优先级排队添加）
+        /// </summary>
+        private bool isJointLoaded = false;
 
         public CourseChapterControl()
         {
@@ -68,18 +72,25 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
         private void RegistrationEvent()
         {
             this.Loaded += CourseChapterControl_Loaded;
+            this.Unloaded += CourseChapterControl_Unloaded;
             btnTelescopic.Click += BtnTelescopic_Click;
             chapterItemImage.Click += BtnTelescopic_Click;
-            // Removing before adding keeps one subscription to the static event per instance, even
-            // if this method were run again on the same control.
-            GloadEvent.UpdateClassListEvent -= GloadEvent_UpdateClassListEvent;
-            GloadEvent.UpdateClassListEvent += GloadEvent_UpdateClassListEvent;
         }
 
 
         private void CourseChapterControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Removing before adding keeps one subscription to the static event per instance, even
+            // if Loaded is raised again on the same control.
+            GloadEvent.UpdateClassListEvent -= GloadEvent_UpdateClassListEvent;
+            GloadEvent.UpdateClassListEvent += GloadEvent_UpdateClassListEvent;
             LoadChapterInfo();
+        }
+
+        private void CourseChapterControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            //释放静态事件，控件离开页面后可被回收
+            GloadEvent.UpdateClassListEvent -= GloadEvent_UpdateClassListEvent;
         }
 
         /// <summary>
@@ -112,9 +123,9 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
         {
             try
             {
-                // The first click on an empty chapter loads and expands it instead of toggling,
+                // The first click on an unloaded chapter loads and expands it instead of toggling,
                 // because lessons are created only on demand.
-                if (panelCourseJoint.Children.Count == 0)
+                if (!isJointLoaded)
                 {
                     LoadJoint();
                 }
@@ -157,6 +168,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
         {
             try
             {
+                isJointLoaded = true;
                 panelCourse.Visibility = Visibility.Visible;
                 ImageBrush background = new ImageBrush();
                 background.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/com_list_ico_down.png"));
@@ -177,7 +189,8 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
                             // Each lesson row is queued at Background priority rather than built
                             // inline, so a long chapter fills in gradually without blocking the UI
                             // thread. The rows therefore appear only after this method returns,
-                            // and the child count is still zero at that point.
+                            // and the child count is still zero at that point, so callers test
+                            // isJointLoaded instead.
                             this.panelCourseJoint.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
                                 CourseJointControl courseJointControl = new CourseJointControl();
@@ -248,10 +261,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
             try
             {
                 // An unloaded chapter is loaded first so its lessons can be checked. The rows are
-                // added later by the dispatcher, so this pass may find none.
-                if (panelCourseJoint.Children.Count == 0)
+                // added later by the dispatcher, so this pass is queued again behind them.
+                if (!isJointLoaded)
                 {
                     LoadJoint();
+                    Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => GloadEvent_UpdateClassListEvent(courseDetail)));
+                    return;
                 }
                 // Collapse first; the loop re-expands the chapter only if one of its lessons
                 // matches dCourseId.

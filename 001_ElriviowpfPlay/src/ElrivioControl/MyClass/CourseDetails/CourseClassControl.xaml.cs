@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -26,6 +27,11 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
     {
         log4net.ILog logger = log4net.LogManager.GetLogger(typeof(CourseClassControl));
         private ClassDetailList ClassDetailList;
+        /// <summary>
+        /// 释放GDI位图句柄
+        /// </summary>
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         private string _id = "0";
         public string Id
@@ -84,6 +90,11 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
                 mbox.Owner = Gload.GetInstance().MainFrm;
                 mbox.Msg = "互联网连接错误，无法下载" + MyClassName + "班级教程";
                 mbox.ShowDialog();
+                return;
+            }
+            //没有班级内容时无可下载
+            if (ClassDetailList == null)
+            {
                 return;
             }
 
@@ -162,8 +173,13 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
                                     var bitmap = new Bitmap(classImageContent);
                                     // The System.Drawing cover image is turned into a WPF
                                     // BitmapSource through a GDI bitmap handle, because
-                                    // Image.Source accepts only WPF image types.
-                                    pboxCoverpic.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                                    // Image.Source accepts only WPF image types. The handle
+                                    // and both images are released once the copy is made.
+                                    IntPtr hBitmap = bitmap.GetHbitmap();
+                                    pboxCoverpic.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                                    DeleteObject(hBitmap);
+                                    bitmap.Dispose();
+                                    classImageContent.Dispose();
                                 }
                                 //班级名称
                                 lblCourseName.Text = MyClassName;
