@@ -80,9 +80,6 @@ namespace MireMex
                             tsSize = json_obj["tsfilesize"][0].ToString();
                             if (tsSize.Equals("0"))
                             {
-                                httpRequest = null;
-                                currentVid = "";
-                                downloading = false;
                                 String errMsg = videoId + "  tsfileSize is 0 bitRate:1";
                                 mylog.Error(errMsg);
                                 uploadLog(videoId, fileSize, errMsg);
@@ -475,6 +472,7 @@ namespace MireMex
             }
             catch
             {
+                deleteSuc = false;
                 mylog.Error(videoId + "  delete video fail");
                 if (OnDeleteInfo != null)
                     OnDeleteInfo(false, videoId, bitRate, "删除失败");
@@ -506,11 +504,13 @@ namespace MireMex
                     if (abort)
                     {
                         ret = 1;
+                        fs.Close();
                         return ret;
                     }
                     if (isDelete)
                     {
                         ret = 2;
+                        fs.Close();
                         return ret;
                     }
                     httpRequest = (HttpWebRequest)HttpWebRequest.Create(url);
@@ -580,8 +580,11 @@ namespace MireMex
                 }
                 catch (Exception ex)
                 {
-                    if (ex.Message.Equals("远程服务器返回错误: (416) Requested Range Not Satisfiable。"))
+                    HttpWebResponse errRes = (ex as WebException)?.Response as HttpWebResponse;
+                    if (errRes != null && errRes.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
                     {
+                        errRes.Close();
+                        fs.Close();
                         return 0;
                     }
                     ret = -7;
@@ -615,13 +618,15 @@ namespace MireMex
         private int downloadM3u8(String videoId, String url, String filePath, String resName, String directPath)
         {
             int ret = 0;
+            WebClient wc = null;
+            StreamReader sw = null;
             try
             {
-                WebClient wc = new WebClient();
+                wc = new WebClient();
                 wc.DownloadFile(new Uri(url), filePath);
                 String[] arr = File.ReadAllLines(filePath);//读取文件所有的行，赋给array[]  
                 String line;
-                StreamReader sw = new StreamReader(filePath, System.Text.Encoding.Default);
+                sw = new StreamReader(filePath, System.Text.Encoding.Default);
                 string keyName = resName + ".key";
 
                 for (int i = 0; i < arr.Length; i++)      //循环读取数组arr中读取到的行    
@@ -661,6 +666,11 @@ namespace MireMex
                 mylog.Error(errMsg);
                 uploadLog(videoId, ret, errMsg);
                 Debug.Print(ex.Message);
+            }
+            finally
+            {
+                if (sw != null) sw.Close();
+                if (wc != null) wc.Dispose();
             }
 
             return ret;
@@ -876,10 +886,10 @@ namespace MireMex
                         {
                             if (theEntry.Name != String.Empty)
                             {
-                                if (theEntry.Name.Contains("//"))
+                                if (theEntry.Name.Contains("/"))
                                 {
-                                    string filePathName = theEntry.Name.Remove(theEntry.Name.LastIndexOf("//") + 1);
-                                    if (!Directory.Exists(filePathName))
+                                    string filePathName = theEntry.Name.Remove(theEntry.Name.LastIndexOf("/") + 1);
+                                    if (!Directory.Exists(filePath + filePathName))
                                     {
                                         Directory.CreateDirectory(filePath + filePathName);
                                     }
@@ -952,12 +962,14 @@ namespace MireMex
                     httpRequest.UserAgent = "tormezo_vod_pc_dotnet_sdk";
                     httpRequest.Timeout = 10000;
                     httpRequest.Proxy = null;
-                    HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();
-                    StreamReader jsReader = new StreamReader(httpResponse.GetResponseStream(),Encoding.UTF8);
-                    videoJson = jsReader.ReadToEnd();
-                    jsReader.Close();
-                    httpRequest.Abort();
-                    httpResponse.Close();
+                    using (HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse())
+                    using (StreamReader jsReader = new StreamReader(httpResponse.GetResponseStream(),Encoding.UTF8))
+                    {
+                        videoJson = jsReader.ReadToEnd();
+                        jsReader.Close();
+                        httpRequest.Abort();
+                        httpResponse.Close();
+                    }
                     if(videoJson.Equals(""))
                     {
                         errMsg = videoId + "  get videojson error: null";
@@ -997,7 +1009,7 @@ namespace MireMex
 
                 string url = String.Format("http://api.tormezo.net/v2/elog/{0}/store", user_id);
                 String pTime = Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalMilliseconds).ToString();
-                String log = String.Format("{{\"errCode\":{0},\"errMsg\":\"{1}\"}}", errCode, errMsg);
+                String log = String.Format("{{\"errCode\":{0},\"errMsg\":{1}}}", errCode, JsonConvert.ToString(errMsg));
                 int ltype = 3;
                 string user = user_id;
 
@@ -1010,7 +1022,7 @@ namespace MireMex
                 byte2String = byte2String.Replace("-", "");
 
 
-                string postData = String.Format("ptime={0}&sign={1}&log={2}&ltype={3}", pTime, byte2String, log, ltype);
+                string postData = String.Format("ptime={0}&sign={1}&log={2}&ltype={3}", pTime, byte2String, Uri.EscapeDataString(log), ltype);
                 byte[] Content = Encoding.UTF8.GetBytes(postData);
 
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);

@@ -160,6 +160,10 @@ namespace Elrivio.Tests
                 Assert.Equal(2, found);
                 Assert.Equal(folder, directory);
                 Assert.Null(manage.downLoadFile);
+
+                // 已下载完的视频再次加入（记录已清除、文件还在）：续传位置超出文件，服务器答 416，仍算下载完成
+                manage.AddDownLoadVideo("d1", "第一节", Mp4Vid, 2, root);
+                Assert.Equal("completed " + Mp4Vid + " True 6144", events.Next());
             }
         }
 
