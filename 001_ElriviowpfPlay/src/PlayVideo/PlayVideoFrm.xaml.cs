@@ -357,18 +357,19 @@ namespace Elrivio.wpf.Play.PlayVideo
                 //将最小化窗口调整到右下角
                 Thickness thickness = Gload.GetInstance().MainFrm.BorderThickness;
                 this.ShowInTaskbar = false;
-                // The corner view is one third of the main window's size. If the main window is
+                // The corner view is one third of the main window's actual size, since Width and
+                // Height still hold the restored size while it is maximized. If the main window is
                 // minimized its size is not usable, so a fixed 346 x 233 is used instead.
-                this.Width = Gload.GetInstance().MainFrm.WindowState != WindowState.Minimized ? Gload.GetInstance().MainFrm.Width / 3 : 346;
-                this.Height = Gload.GetInstance().MainFrm.WindowState != WindowState.Minimized ? Gload.GetInstance().MainFrm.Height / 3 : 233;
+                this.Width = Gload.GetInstance().MainFrm.WindowState != WindowState.Minimized ? Gload.GetInstance().MainFrm.ActualWidth / 3 : 346;
+                this.Height = Gload.GetInstance().MainFrm.WindowState != WindowState.Minimized ? Gload.GetInstance().MainFrm.ActualHeight / 3 : 233;
                 this.Topmost = true;
                 if (Gload.GetInstance().MainFrm.WindowState == WindowState.Maximized)
                 {
                     // When the main window is maximized its own Top and Left are ignored and the
                     // corner view is placed from its size alone. Half the border thickness is
                     // taken off so the view sits inside the visible edge.
-                    Top = Gload.GetInstance().MainFrm.Height - this.Height - thickness.Top / 2;
-                    Left = Gload.GetInstance().MainFrm.Width - this.Width - thickness.Left / 2;
+                    Top = Gload.GetInstance().MainFrm.ActualHeight - this.Height - thickness.Top / 2;
+                    Left = Gload.GetInstance().MainFrm.ActualWidth - this.Width - thickness.Left / 2;
                 }
                 else if (Gload.GetInstance().MainFrm.WindowState != WindowState.Minimized)
                 {

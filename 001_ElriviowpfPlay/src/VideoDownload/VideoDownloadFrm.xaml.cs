@@ -92,6 +92,8 @@ namespace Elrivio.wpf.Play.VideoDownload
             btnflv.Click += new RoutedEventHandler(BtnDefinition_Click);
             //选择课程下载
             GloadEvent.DownLoadJointCheckedEvent += GloadEvent_DownLoadJointCheckedEvent;
+            //关闭后不再接收选择课程事件
+            this.Closed += (s, e) => GloadEvent.DownLoadJointCheckedEvent -= GloadEvent_DownLoadJointCheckedEvent;
         }
 
         /// <summary>
@@ -188,10 +190,9 @@ namespace Elrivio.wpf.Play.VideoDownload
                     List<DownloadItem> downloadItemList = IocContainer.GetInstance().Resolve<IDownloadItemService>().GetByMyClassIdAndTeacherName(ClassDetailList.Id, TeacherName, Gload.GetInstance().UserInfo.UserId);
                     if (downloadItemList != null)
                     {
-                        // The path is appended to, not assigned, so each successful call lengthens
-                        // it. It only starts from the configured folder when the window loads or
-                        // the settings are saved again.
-                        downLoadVideoPath += "233离线教程\\" + Gload.GetInstance().UserInfo.UserId + "\\" + MyClassName + "\\" + ClassDetailList.YearTh + "\\" + ClassDetailList.TeacherName + "\\";
+                        // The lesson folder is built from the configured folder on every call, so a
+                        // second save from the same window stores its tasks in the same place.
+                        string videoPath = downLoadVideoPath + "233离线教程\\" + Gload.GetInstance().UserInfo.UserId + "\\" + MyClassName + "\\" + ClassDetailList.YearTh + "\\" + ClassDetailList.TeacherName + "\\";
 
                         List<Entity.DownloadItem> dItemlist = new List<Entity.DownloadItem>();
 
@@ -241,7 +242,7 @@ namespace Elrivio.wpf.Play.VideoDownload
 
                                 string FfileLocalUrl = string.Empty;
                                 //是否存在
-                                bool videoStatus = Gload.GetInstance().DownLoadManage.IsVideoExistence(myCheckedDownLoadJointControlList[i].JoinDetail.outerVideoId, downLoadVideoPath, ref clear, ref FfileLocalUrl);
+                                bool videoStatus = Gload.GetInstance().DownLoadManage.IsVideoExistence(myCheckedDownLoadJointControlList[i].JoinDetail.outerVideoId, videoPath, ref clear, ref FfileLocalUrl);
 
                                 // A file found on disk is recorded as complete, with size and
                                 // received bytes both set to its length. Otherwise the task starts
@@ -261,14 +262,14 @@ namespace Elrivio.wpf.Play.VideoDownload
                                 }
 
                                 itme.EndTime = EndTime;
-                                itme.VideoFilePath = downLoadVideoPath;
+                                itme.VideoFilePath = videoPath;
                                 itme.AddTime = DateTime.Now;
                                 itme.UpdateTime = DateTime.Now;
                                 dItemlist.Add(itme);
 
                                 if (!videoStatus)
                                 {
-                                    Gload.GetInstance().DownLoadManage.AddDownLoadVideo(myCheckedDownLoadJointControlList[i].JoinDetail.ClassDetailId, myCheckedDownLoadJointControlList[i].JoinDetail.name, myCheckedDownLoadJointControlList[i].JoinDetail.outerVideoId, clear, downLoadVideoPath);
+                                    Gload.GetInstance().DownLoadManage.AddDownLoadVideo(myCheckedDownLoadJointControlList[i].JoinDetail.ClassDetailId, myCheckedDownLoadJointControlList[i].JoinDetail.name, myCheckedDownLoadJointControlList[i].JoinDetail.outerVideoId, clear, videoPath);
                                 }
                             }
                         }
@@ -276,13 +277,13 @@ namespace Elrivio.wpf.Play.VideoDownload
                         // nothing from this click is stored, but downloads already queued still
                         // stand.
                         IocContainer.GetInstance().Resolve<IDownloadItemService>().Save(dItemlist);
+                        return true;
                     }
                 }
                 #endregion
 
-                // This returns true even when nothing was checked or the stored list came back
-                // null.
-                return true;
+                // Nothing was checked or the stored list came back null, so nothing was saved.
+                return false;
             }
             catch (Exception e)
             {

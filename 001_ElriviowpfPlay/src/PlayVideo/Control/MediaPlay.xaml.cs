@@ -76,6 +76,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     Media.MediaFailed -= Media_MediaFailed;
                     Media.SeekingEnded -= Media_SeekingEnded;
                 }
+                System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged -= networkchanged;
             }
             catch (Exception ee)
             {
@@ -134,7 +135,8 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 Media.initPlayerInfo(serverip, selfip, ypboss);
 
                 // Handlers are attached on every Loaded and detached in MediaPlay_Unloaded, so
-                // re-loading the control does not double them.
+                // re-loading the control does not double them. The static network handler is
+                // removed first, so it is never added twice.
                 Media.MediaOpened += Media_MediaOpened;
                 Media.BufferingEnded += Media_BufferingEnded;
                 Media.MediaEnded += Media_MediaEnded;
@@ -142,6 +144,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 Media.SeekingEnded += Media_SeekingEnded;
 
                 //监控网络状态
+                System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged -= networkchanged;
                 System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged += new System.Net.NetworkInformation.NetworkAvailabilityChangedEventHandler(networkchanged);
             }
             catch (Exception ee)
@@ -261,9 +264,10 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                             {
                                 // Only hours, minutes and seconds are counted; days and
                                 // milliseconds are dropped. For example, 0:02:05.700 gives 125,
-                                // and the resume point is one second earlier, 0:02:04.
+                                // and the resume point is one second earlier, 0:02:04, but never
+                                // before the start.
                                 int sconds = currentPosition.Hours * 60 * 60 + currentPosition.Minutes * 60 + currentPosition.Seconds;
-                                TimeSpan position = new TimeSpan(0, 0, sconds - 1);
+                                TimeSpan position = new TimeSpan(0, 0, Math.Max(sconds - 1, 0));
                                 // SetPosition also shows the loading overlay. Media_SeekingEnded
                                 // or Media_BufferingEnded hides it again.
                                 SetPosition(position);

@@ -56,6 +56,8 @@ namespace Elrivio.wpf.Play.VideoDownload.Control
             cboxItemChapter.Click += new RoutedEventHandler(CboxItemChapter_Click);
             //选择课程下载
             GloadEvent.DownLoadJointCheckedEvent += GloadEvent_DownLoadJointCheckedEvent;
+            //移出界面后不再接收选择课程事件，重新加载时再注册
+            this.Unloaded += (s, e) => GloadEvent.DownLoadJointCheckedEvent -= GloadEvent_DownLoadJointCheckedEvent;
         }
 
         /// <summary>
@@ -84,7 +86,13 @@ namespace Elrivio.wpf.Play.VideoDownload.Control
         {
             try
             {
-                this.LoadDownLoadJoint();
+                GloadEvent.DownLoadJointCheckedEvent -= GloadEvent_DownLoadJointCheckedEvent;
+                GloadEvent.DownLoadJointCheckedEvent += GloadEvent_DownLoadJointCheckedEvent;
+                // The lessons are built only once, so loading the control again adds no rows.
+                if (PanelControl.Children.Count == 0)
+                {
+                    this.LoadDownLoadJoint();
+                }
             }
             catch (Exception E)
             {

@@ -84,7 +84,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control.Menu
                         // Auto-expands only the chapter that holds the lesson now playing, and
                         // only if its lessons are not built yet, because LoadJoint appends rows
                         // without clearing.
-                        if (CourseChapter.MyClassDetail.Count > 0 && CourseChapter.MyClassDetail.Exists(x => x.outerVideoId == playingClass.outerVideoId)
+                        if (playingClass != null && CourseChapter.MyClassDetail.Count > 0 && CourseChapter.MyClassDetail.Exists(x => x.outerVideoId == playingClass.outerVideoId)
                             && panelCourseJoint.Children.Count == 0)
                         {
                             LoadJoint();
