@@ -121,7 +121,6 @@ namespace Elrivio.wpf.Play
                             this.lblloginNum.Content = "";
                         }
                         //第4 5 6次时候加载验证码页面
-                        this.loginNum++;
                         this.panelMessage.Visibility = System.Windows.Visibility.Visible;
                         this.lblMsg.Content = "";
 
@@ -369,8 +368,10 @@ namespace Elrivio.wpf.Play
                 System.IO.Stream newStream = webresponse.GetResponseStream();
                 BitmapImage bi = new BitmapImage();
                 bi.BeginInit();
+                bi.CacheOption = BitmapCacheOption.OnLoad;
                 bi.StreamSource = newStream;
                 bi.EndInit();
+                webresponse.Close();
                 imgCode.Source = bi;
             }
         }

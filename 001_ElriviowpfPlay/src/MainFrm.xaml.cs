@@ -108,8 +108,8 @@ namespace Elrivio.wpf.Play
 
                 GloadEvent.UserControlSwitchEvent += new Action<UserControl>(GloadEvent_UserControlSwitchEvent);
                 GloadEvent.RelistEvent += new Action(GloadEvent_RelistEvent);
-                // The download manager is shared, so this subscription outlives the window;
-                // ClearEvent does not remove it.
+                // The download manager is shared, so ClearEvent removes this subscription when the
+                // window closes on logout.
                 Gload.GetInstance().DownLoadManage.OnHardDiskErrorEvent += new Action<string>(DownLoadManage_OnHardDiskErrorEvent);
             }
             catch (Exception ex)
@@ -129,6 +129,7 @@ namespace Elrivio.wpf.Play
                 // method, so it matches the instance added in RegistrationEvent.
                 GloadEvent.UserControlSwitchEvent -= new Action<UserControl>(GloadEvent_UserControlSwitchEvent);
                 GloadEvent.RelistEvent -= new Action(GloadEvent_RelistEvent);
+                Gload.GetInstance().DownLoadManage.OnHardDiskErrorEvent -= new Action<string>(DownLoadManage_OnHardDiskErrorEvent);
             }
             catch (Exception ex)
             {
@@ -840,62 +841,69 @@ namespace Elrivio.wpf.Play
                       (
                           k =>
                           {
-                              SetUpItem newConfig = Gload.GetInstance().LoadSetUp();
-                              if (newConfig != null && newConfig.IsAutoDownLoad)//判断是否需要自动下载
+                              try
                               {
-                                  IDownloadItemService downloadItemService = IocContainer.GetInstance().Resolve<IDownloadItemService>();
-                                  // Items are read by end time against now, so only these are
-                                  // considered for resuming.
-                                  List<DownloadItem> downloadList = downloadItemService.GetByEndTime(DateTime.Now, Gload.GetInstance().UserInfo.UserId);
-                                  if (downloadList != null)
+                                  SetUpItem newConfig = Gload.GetInstance().LoadSetUp();
+                                  if (newConfig != null && newConfig.IsAutoDownLoad)//判断是否需要自动下载
                                   {
-                                      List<string> listMyClassIds = downloadList.Select(x => x.MyClassId).Distinct().ToList();//获取我的课程列表
-                                      for (int i = 0; i < listMyClassIds.Count; i++)
+                                      IDownloadItemService downloadItemService = IocContainer.GetInstance().Resolve<IDownloadItemService>();
+                                      // Items are read by end time against now, so only these are
+                                      // considered for resuming.
+                                      List<DownloadItem> downloadList = downloadItemService.GetByEndTime(DateTime.Now, Gload.GetInstance().UserInfo.UserId);
+                                      if (downloadList != null)
                                       {
-                                          // Teacher ids are taken in order of first add time, so
-                                          // downloads are queued in the order they were added.
-                                          List<string> teacherList = downloadList.Where(x => x.MyClassId == listMyClassIds[i])
-                                                         .OrderBy(x => x.AddTime).Select(x => x.TeacherId).Distinct().ToList();//获取我的课程的教师Id
-                                          teacherList.ForEach(r =>
+                                          List<string> listMyClassIds = downloadList.Select(x => x.MyClassId).Distinct().ToList();//获取我的课程列表
+                                          for (int i = 0; i < listMyClassIds.Count; i++)
                                           {
-                                              // Reading i inside the lambda is safe because
-                                              // ForEach runs synchronously within the same loop
-                                              // turn.
-                                              List<DownloadItem> downloadItemTList = downloadList.Where(x => x.MyClassId == listMyClassIds[i] && x.TeacherId == r).ToList();
-                                              downloadItemTList.ForEach(j =>
+                                              // Teacher ids are taken in order of first add time, so
+                                              // downloads are queued in the order they were added.
+                                              List<string> teacherList = downloadList.Where(x => x.MyClassId == listMyClassIds[i])
+                                                             .OrderBy(x => x.AddTime).Select(x => x.TeacherId).Distinct().ToList();//获取我的课程的教师Id
+                                              teacherList.ForEach(r =>
                                               {
-                                                  int indexOfClear = 0;
-                                                  string clearDesrciption = string.Empty;
-                                                  //判断视频是否删除或需要下载的
-                                                  if (!Gload.GetInstance().DownLoadManage.IsVideoExistence(j.outerVideoId, j.VideoFilePath, ref indexOfClear, ref clearDesrciption)
-                                                      || j.IsDownloadState == (int)EnumDowloadState.NoSelect)
+                                                  // Reading i inside the lambda is safe because
+                                                  // ForEach runs synchronously within the same loop
+                                                  // turn.
+                                                  List<DownloadItem> downloadItemTList = downloadList.Where(x => x.MyClassId == listMyClassIds[i] && x.TeacherId == r).ToList();
+                                                  downloadItemTList.ForEach(j =>
                                                   {
-                                                      /////通过数据库获取下载清晰度
-                                                      switch (j.Clear)
+                                                      int indexOfClear = 0;
+                                                      string clearDesrciption = string.Empty;
+                                                      //判断视频是否删除或需要下载的
+                                                      if (!Gload.GetInstance().DownLoadManage.IsVideoExistence(j.outerVideoId, j.VideoFilePath, ref indexOfClear, ref clearDesrciption)
+                                                          || j.IsDownloadState == (int)EnumDowloadState.NoSelect)
                                                       {
-                                                          case "超清":
-                                                              indexOfClear = 3;
-                                                              break;
-                                                          case "高清":
-                                                              indexOfClear = 2;
-                                                              break;
-                                                          case "标清":
-                                                              indexOfClear = 1;
-                                                              break;
+                                                          /////通过数据库获取下载清晰度
+                                                          switch (j.Clear)
+                                                          {
+                                                              case "超清":
+                                                                  indexOfClear = 3;
+                                                                  break;
+                                                              case "高清":
+                                                                  indexOfClear = 2;
+                                                                  break;
+                                                              case "标清":
+                                                                  indexOfClear = 1;
+                                                                  break;
+                                                          }
+                                                          ClassDetail clssDetail = new ClassDetail();
+                                                          clssDetail.ClassDetailId = j.ClassDetailId;
+                                                          clssDetail.ChapterID = j.ChapterID;
+                                                          clssDetail.myClassId = j.MyClassId;//我的课程Id
+                                                          clssDetail.teacherId = j.TeacherId;//教师Id
+                                                          clssDetail.name = j.name;//视频标题
+                                                          clssDetail.outerVideoId = j.outerVideoId;//欢拓视频Id
+                                                          Gload.GetInstance().DownLoadManage.AddDownLoadVideo(clssDetail.ClassDetailId, clssDetail.name, clssDetail.outerVideoId, indexOfClear, j.VideoFilePath);
                                                       }
-                                                      ClassDetail clssDetail = new ClassDetail();
-                                                      clssDetail.ClassDetailId = j.ClassDetailId;
-                                                      clssDetail.ChapterID = j.ChapterID;
-                                                      clssDetail.myClassId = j.MyClassId;//我的课程Id
-                                                      clssDetail.teacherId = j.TeacherId;//教师Id
-                                                      clssDetail.name = j.name;//视频标题
-                                                      clssDetail.outerVideoId = j.outerVideoId;//欢拓视频Id
-                                                      Gload.GetInstance().DownLoadManage.AddDownLoadVideo(clssDetail.ClassDetailId, clssDetail.name, clssDetail.outerVideoId, indexOfClear, j.VideoFilePath);
-                                                  }
+                                                  });
                                               });
-                                          });
+                                          }
                                       }
                                   }
+                              }
+                              catch (Exception ex)
+                              {
+                                  logger.Error(ex);
                               }
                           });
                 }

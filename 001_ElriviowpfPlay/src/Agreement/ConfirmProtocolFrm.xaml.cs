@@ -48,6 +48,7 @@ namespace Elrivio.wpf.Play.Agreement
         private void RegistrationEvent()
         {
             this.ShowInTaskbar = false;
+            this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             this.Loaded += ConfirmProtocolFrm_Loaded;
             this.btnClose.Click += BtnClose_Click;
             this.btnUpdate.Click += BtnUpdate_Click;
@@ -160,7 +161,8 @@ namespace Elrivio.wpf.Play.Agreement
             catch (Exception ex) { logger.Error(ex); }
         }
         /// <summary>
-        /// Centres on the owner only when the owner is in Normal state. For example, owner Top 100,
+        /// Centres on the owner by hand only when the owner is in Normal state; otherwise the
+        /// CenterOwner set before showing has placed it. For example, owner Top 100,
         /// desired height 700 and this height 420 give Top 100 + 350 - 210 = 240. A null Owner
         /// throws here and is logged.
         /// </summary>

@@ -46,6 +46,7 @@ namespace Elrivio.wpf.Play.Agreement
         private void RegistrationEvent()
         {
             this.ShowInTaskbar = false;
+            this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             this.Loaded += ContractedProtocolFrm_Loaded;
             this.btnClose.Click += BtnClose_Click;
         }

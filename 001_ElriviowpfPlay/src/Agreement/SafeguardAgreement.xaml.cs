@@ -39,6 +39,7 @@ namespace Elrivio.wpf.Play.Agreement
         private void RegistrationEvent()
         {
             this.ShowInTaskbar = false;
+            this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             this.Loaded += SafeguardAgreement_Loaded;
             btnClose.Click += BtnClose_Click;
             bntAbandonProtocol.Click += BntAbandonProtocol_Click;

@@ -42,6 +42,7 @@ namespace Elrivio.wpf.Play.Agreement
         {
             
             this.ShowInTaskbar = false;
+            this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             this.Loaded += SeeProtocolContentFrm_Loaded;
             btnClose.Click += BtnClose_Click;
         }

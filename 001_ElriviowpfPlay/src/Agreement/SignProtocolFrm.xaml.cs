@@ -40,6 +40,7 @@ namespace Elrivio.wpf.Play.Agreement {
         #region ;应用事件;
         void RegistrationEvent() {
             ShowInTaskbar = false;
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.Loaded += SignProtocolFrm_Loaded;
 
             btnClose.Click += BtnClose_Click;

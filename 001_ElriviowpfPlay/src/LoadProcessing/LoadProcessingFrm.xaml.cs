@@ -53,6 +53,8 @@ namespace Elrivio.wpf.Play.LoadProcessing
                 {
                     this.Close();
                 }));
+                // EndInvoke rethrows an exception from the callback, so it is logged below.
+                Callback.EndInvoke(ar);
             }
             catch (Exception ex)
             {

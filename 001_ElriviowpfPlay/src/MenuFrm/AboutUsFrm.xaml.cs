@@ -22,6 +22,7 @@ namespace Elrivio.wpf.Play.MenuFrm
         }
         private void RegistrationEvent()
         {
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             btnClose.Click += BtnClose_Click;
             this.Loaded += AboutUsFrm_Loaded;
             lblWebsite.Click += LblWebsite_Click;

@@ -34,6 +34,7 @@ namespace Elrivio.wpf.Play.MenuFrm
         }
         private void RegistrationEvent()
         {
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.Loaded += UpdateVersionFrom_Loaded;
             btnClose.Click += BtnClose_Click;
             btnUpdate.Click += BtnUpdate_Click;
@@ -85,9 +86,10 @@ namespace Elrivio.wpf.Play.MenuFrm
         private void BtnUpdate_Click(object sender, RoutedEventArgs e)
         {
             string proessName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
-            // Starts the updater by a relative file name and passes this process's name as its
-            // only argument. Nothing here closes this dialog or the player.
-            System.Diagnostics.Process.Start("Elrivio.AutoUpdater.exe", proessName);
+            // Starts the updater from the application's base directory, so it is found whatever
+            // the working directory, and passes this process's name as its only argument. Nothing
+            // here closes this dialog or the player.
+            System.Diagnostics.Process.Start(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Elrivio.AutoUpdater.exe"), proessName);
         }
 
 

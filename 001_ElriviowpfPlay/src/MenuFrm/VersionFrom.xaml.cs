@@ -18,6 +18,7 @@ namespace Elrivio.wpf.Play.MenuFrm
         }
         private void RegistrationEvent()
         {
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.btnClose.Click += new System.Windows.RoutedEventHandler(this.BtnClose_Click);
             this.Loaded += VersionFrom_Loaded;
         }

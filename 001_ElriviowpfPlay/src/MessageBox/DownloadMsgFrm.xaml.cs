@@ -38,7 +38,9 @@ namespace Elrivio.wpf.Play.MessageBox
         void RegistrationEvent()
         {
             this.ShowInTaskbar = false;
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.Loaded += DownloadMsgFrm_Loaded;
+            this.Closed += DownloadMsgFrm_Closed;
             this.btnClose.Click += BtnClose_Click;
             this.btnNo.Click += BtnClose_Click;
             this.btnSeeList.Click += BtnSeeList_Click;
@@ -138,6 +140,21 @@ namespace Elrivio.wpf.Play.MessageBox
             }
         }
         /// <summary>
+        /// 窗体关闭时停止倒计时
+        /// </summary>
+        private void DownloadMsgFrm_Closed(object sender, EventArgs e)
+        {
+            try
+            {
+                t.Stop();
+                t.Close();
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex);
+            }
+        }
+        /// <summary>
         /// 开始倒计时
         /// </summary>
         private void StartTimer()
@@ -160,7 +177,7 @@ namespace Elrivio.wpf.Play.MessageBox
                         btnNo.Content = "关闭(" + count + ")";
                         count--;
                     }
-                    else if (this.IsActive && isClose==false)
+                    else if (isClose==false)
                     {
                         t.Stop();
                         t.Close();

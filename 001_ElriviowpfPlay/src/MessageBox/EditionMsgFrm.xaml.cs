@@ -18,6 +18,7 @@ namespace Elrivio.wpf.Play.MessageBox
         {
             // Unlike the other dialogs, this one appears in the taskbar.
             this.ShowInTaskbar = true;
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.Loaded += EditionMsgFrm_Loaded;
             this.btnClose.Click += BtnClose_Click;
             this.btnNewEdition.Click += BtnNewEdition_Click;

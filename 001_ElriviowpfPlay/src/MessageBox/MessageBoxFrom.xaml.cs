@@ -22,6 +22,7 @@ namespace Elrivio.wpf.Play.MessageBox
         void RegistrationEvent()
         {
             this.ShowInTaskbar = false;
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.Loaded += MessageBoxFrom_Loaded;
             this.btnClose.Click += BtnClose_Click;
             this.btnNo.Click += BtnClose_Click;

@@ -26,7 +26,9 @@ namespace Elrivio.wpf.Play.MessageBox
         void RegistrationEvent()
         {
             this.ShowInTaskbar = false;
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.Loaded += ViolationUserMsgFrm_Loaded;
+            this.Closed += ViolationUserMsgFrm_Closed;
             this.btnClose.Click += BtnClose_Click;
             this.btnNo.Click += BtnClose_Click;
         }
@@ -86,6 +88,21 @@ namespace Elrivio.wpf.Play.MessageBox
             }
         }
         /// <summary>
+        /// 窗体关闭时停止倒计时
+        /// </summary>
+        private void ViolationUserMsgFrm_Closed(object sender, EventArgs e)
+        {
+            try
+            {
+                t.Stop();
+                t.Close();
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex);
+            }
+        }
+        /// <summary>
         /// 开始倒计时
         /// </summary>
         private void StartTimer()
@@ -108,7 +125,7 @@ namespace Elrivio.wpf.Play.MessageBox
                         btnNo.Content = "关闭(" + count + ")";
                         count--;
                     }
-                    else if (this.IsActive && isClose ==false)
+                    else if (isClose ==false)
                     {
                         t.Stop();
                         t.Close();

@@ -47,6 +47,7 @@ namespace Elrivio.wpf.Play.SetUp
         private void RegistrationEvent()
         {
             ShowInTaskbar = false;
+            WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             this.Loaded += new RoutedEventHandler(SetUpFrm_Loaded);
             btnClose.Click += new RoutedEventHandler(BtnClose_Click);
             btnNo.Click += new RoutedEventHandler(BtnClose_Click);
@@ -131,7 +132,7 @@ namespace Elrivio.wpf.Play.SetUp
             try
             {
                 // The free-space check uses the root of the chosen path; an invalid or empty path
-                // throws and only gets logged, so nothing is saved.
+                // throws, so nothing is saved and the user is told to choose the path again.
                 var diskSpace = HardDiskVal.GetHardDiskFreeSpace(System.IO.Directory.GetDirectoryRoot(txtOpenDialog.Text));
                 // The limit of 10 matches the message, which speaks of 10G; the unit comes from
                 // GetHardDiskFreeSpace.
@@ -170,11 +171,16 @@ namespace Elrivio.wpf.Play.SetUp
             catch (Exception ex)
             {
                 logger.Error(ex);
+                MessageBoxFrom boxFrom = new MessageBoxFrom();
+                boxFrom.Owner = this;
+                boxFrom.Msg = "教程存放路径无效，请重新选择";
+                boxFrom.ShowDialog();
             }
         }
 
         private void SaveSetUp()
         {
+            bool saved = false;
             try
             {
                 LoadProcessingFrm.Show(this, () =>
@@ -198,6 +204,7 @@ namespace Elrivio.wpf.Play.SetUp
                         setUpItemInfo.UserID = Gload.GetInstance().UserInfo.UserId;
                         setUpItemInfo.IsAutoDownLoad = (bool)cboxIsAutoDownLoad.IsChecked;
                         IocContainer.GetInstance().Resolve<ISetUpItemService>().AddOrUpdate(setUpItemInfo);
+                        saved = true;
                         #endregion
                     }));
                 }, "正在玩命的加载，请稍后...");
@@ -206,8 +213,11 @@ namespace Elrivio.wpf.Play.SetUp
             {
                 logger.Error(ex);
             }
-            // DialogResult is set to true even when saving threw, because it sits outside the try.
-            DialogResult = true;
+            // Only a completed save closes the dialog with true; if saving threw, it stays open.
+            if (saved)
+            {
+                DialogResult = true;
+            }
         }
 
         /// <summary>

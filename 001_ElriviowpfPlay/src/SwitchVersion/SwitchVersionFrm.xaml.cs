@@ -54,6 +54,7 @@ namespace Elrivio.wpf.Play.SwitchVersion
         private void RegistrationEvent()
         {
             ShowInTaskbar = false;
+            WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             this.Loaded += new RoutedEventHandler(SwitchVersionFrm_Loaded);
             btnClose.Click += new RoutedEventHandler(BtnClose_Click);
             btnNo.Click += new RoutedEventHandler(BtnClose_Click);
@@ -106,10 +107,9 @@ namespace Elrivio.wpf.Play.SwitchVersion
                         item.ClearVersion(year, versionl);
                     }
                 }
-                // Picks the first teacher whose name appears anywhere in the version title; when
-                // none matches, _teacher is null, the next line throws, and the four properties
-                // keep their old values.
-                TeacherInfo _teacher = teacher.Teacher.FirstOrDefault(x => versionl.IndexOf(x.TeacherName) > -1);
+                // The teacher name is looked up by the picked button's teacher id, not from the
+                // version title.
+                TeacherInfo _teacher = teacher.Teacher.FirstOrDefault(x => x.TeacherId == teacherId);
                 TeacherName = _teacher.TeacherName;
                 TeacherID = teacherId;
                 Year = year;
