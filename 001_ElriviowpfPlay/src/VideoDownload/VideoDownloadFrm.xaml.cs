@@ -76,6 +76,7 @@ namespace Elrivio.wpf.Play.VideoDownload
         private void RegistrationEvent()
         {
             this.ShowInTaskbar = false;
+            this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             //初始化数据
             this.Loaded += VideoDownloadFrm_Loaded;
             //关闭页面
