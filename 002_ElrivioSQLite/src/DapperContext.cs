@@ -400,14 +400,6 @@ namespace Elrivio.SQLite
                                 {
                                     strvalues = strvalues + "'" + Convert.ToDateTime(dtbl.Rows[i][item].ToString()).ToString("yyyy-MM-dd HH:mm:ss") + "',";
                                 }
-                                else if (typeof(string) == dtbl.Rows[i][item].GetType())
-                                {
-                                    // The parameter name restarts at @p0 on every row because
-                                    // Parameters was cleared above.
-                                    string paramName = "@p" + paramIndex++;
-                                    strvalues = strvalues + paramName + ",";
-                                    cmd.Parameters.Add(new SQLiteParameter(paramName, Convert.ToString(dtbl.Rows[i][item].ToString())));
-                                }
                                 else if (typeof(bool) == dtbl.Rows[i][item].GetType())
                                 {
                                     // Booleans are written as quoted '1' or '0'.
@@ -419,6 +411,9 @@ namespace Elrivio.SQLite
                                 }
                                 else
                                 {
+                                    // Strings and other types are bound; the parameter name
+                                    // restarts at @p0 on every row because Parameters was cleared
+                                    // above.
                                     string paramName = "@p" + paramIndex++;
                                     strvalues = strvalues + paramName + ",";
                                     cmd.Parameters.Add(new SQLiteParameter(paramName, dtbl.Rows[i][item]));
