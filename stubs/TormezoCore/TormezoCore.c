@@ -1,11 +1,11 @@
 /*
  * 替身：视频 SDK 的原生库 TormezoCore.dll（此处拿不到）。
- * 只提供 004_MireMex/src/DownLoadVideo.cs 调用的 downloadkey（Cdecl，ANSI 字符串）。
+ * 只提供 MireMex/src/DownLoadVideo.cs 调用的 downloadkey（Cdecl，ANSI 字符串）。
  * 真库向视频云取回加密视频的密钥文件；这里不做真正的加密，只按参数生成 16 字节密钥，
  * 写到 pDirect + pVideoPoolID + "_" + nBitrate + ".key"，即 DownLoadVideo.cs 随后检查、
  * m3u8 中 EXT-X-KEY 指向的文件。成功返回 0；参数为空返回 -1，写文件失败返回 -2。
  * 构建（.ci/run）：gcc -shared -fPIC -o stubs/TormezoCore/bin/libTormezoCore.so stubs/TormezoCore/TormezoCore.c
- * Mono 经 004_MireMex/MireMex.dll.config 的 dllmap 找到它。
+ * Mono 经 MireMex/MireMex.dll.config 的 dllmap 找到它。
  */
 #include <stdio.h>
 #include <string.h>

@@ -1,4 +1,4 @@
-// 替身：视频云（此处拿不到）。004_MireMex/src/DownLoadVideo.cs 按固定域名访问它：
+// 替身：视频云（此处拿不到）。MireMex/src/DownLoadVideo.cs 按固定域名访问它：
 //   GET  http://player.tormezo.net/videojson/{vid}.js   视频信息 JSON（整段正文即 JSON 对象）
 //   GET  mp4 / m3u8 / ts 包地址（来自视频信息 JSON，域名 mpv.tormezo.net、hls.tormezo.net）
 //   POST http://api.tormezo.net/v2/elog/{user_id}/store 错误日志（收下后不保存，回 {"code":200}）
