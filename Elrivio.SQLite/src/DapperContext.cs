@@ -44,8 +44,8 @@ namespace Elrivio.SQLite
             try
             {
                 SQLiteConnectionStringBuilder connString = new SQLiteConnectionStringBuilder(connectionString);
-                string content = connString.DataSource;
-                FileInfo fi = new FileInfo(content);
+                string dbFilePath = connString.DataSource;
+                FileInfo fi = new FileInfo(dbFilePath);
                 // Tables are built only when the file did not exist yet; for an existing file only
                 // the update step below runs.
                 if (!File.Exists(fi.FullName))
@@ -58,7 +58,7 @@ namespace Elrivio.SQLite
                     // connection opens.
                     SQLiteConnection.CreateFile(fi.FullName);
 
-                    connString.DataSource = content;
+                    connString.DataSource = dbFilePath;
                     try
                     {
                         using (var sqlconn = new SQLiteConnection(connString.ConnectionString))
@@ -129,14 +129,14 @@ namespace Elrivio.SQLite
 
                     logger.Info("创建表");
                     // Each row is read as column 0 = table name, column 1 = CREATE statement.
-                    DataSet dataset_Article = ConvertDataTable.ConvertXMLToDataSet(doc.InnerXml);
-                    if (dataset_Article != null && dataset_Article.Tables[0].Rows.Count > 0)
+                    DataSet tableDefinitions = ConvertDataTable.ConvertXMLToDataSet(doc.InnerXml);
+                    if (tableDefinitions != null && tableDefinitions.Tables[0].Rows.Count > 0)
                     {
-                        for (int i = 0; i < dataset_Article.Tables[0].Rows.Count; i++)
+                        for (int i = 0; i < tableDefinitions.Tables[0].Rows.Count; i++)
                         {
-                            if (!IsTableExist(conn, dataset_Article.Tables[0].Rows[i][0].ToString()))
+                            if (!IsTableExist(conn, tableDefinitions.Tables[0].Rows[i][0].ToString()))
                             {
-                                ExecuteNonQuery(conn, dataset_Article.Tables[0].Rows[i][1].ToString());
+                                ExecuteNonQuery(conn, tableDefinitions.Tables[0].Rows[i][1].ToString());
                             }
                         }
 
@@ -341,9 +341,9 @@ namespace Elrivio.SQLite
                 SQLiteConnectionStringBuilder connString = new SQLiteConnectionStringBuilder(connectionString);
                 using (var connection = new SQLiteConnection(connString.ConnectionString))
                 {
-                    var obj = connection.Query<TEntity>(sql, param).FirstOrDefault();
+                    var entity = connection.Query<TEntity>(sql, param).FirstOrDefault();
                     connection.Close();
-                    return obj;
+                    return entity;
                 }
             }
             catch (Exception e)
@@ -371,7 +371,7 @@ namespace Elrivio.SQLite
                 {
                     connection.Open();
 
-                    DbTransaction DbTransaction = connection.BeginTransaction();
+                    DbTransaction transaction = connection.BeginTransaction();
                     DbCommand cmd = connection.CreateCommand();
                     try
                     {
@@ -428,11 +428,11 @@ namespace Elrivio.SQLite
                         }
                         // One commit for all rows: any failing row rolls back every earlier row in
                         // this call, and the error is logged and thrown to the caller.
-                        DbTransaction.Commit();
+                        transaction.Commit();
                     }
                     catch (Exception e)
                     {
-                        DbTransaction.Rollback();
+                        transaction.Rollback();
                         throw;
                     }
                     connection.Close();
@@ -469,15 +469,13 @@ namespace Elrivio.SQLite
                 // source costs quadratic time and is enumerated repeatedly.
                 for (int i = 0; i < collection.Count(); i++)
                 {
-                    ArrayList tempList = new ArrayList();
+                    ArrayList rowValues = new ArrayList();
                     foreach (PropertyInfo pi in props)
                     {
-                        object obj = pi.GetValue(collection.ElementAt(i), null);
-                        tempList.Add(obj);
+                        rowValues.Add(pi.GetValue(collection.ElementAt(i), null));
                     }
-                    object[] array = tempList.ToArray();
                     // Values are in property order, matching the columns added above.
-                    dt.LoadDataRow(array, true);
+                    dt.LoadDataRow(rowValues.ToArray(), true);
                 }
             }
             return dt;
@@ -517,7 +515,7 @@ namespace Elrivio.SQLite
         {
             try
             {
-                DbCommand cmd = (DbCommand)conn.CreateCommand();
+                DbCommand cmd = conn.CreateCommand();
                 cmd.CommandText = sql;
                 cmd.ExecuteNonQuery();
             }
