@@ -65,14 +65,13 @@ namespace MireMex
                     mylog.Debug(videoId + "  get videojson success videojson:");
                     JObject json_obj = (JObject)JsonConvert.DeserializeObject(videoJson);
                     int dfNum = json_obj.Value<int>("df_num");
-                    int defBitRate = bitRate;
                     if (bitRate > dfNum) 
                     {
                         mylog.Debug(videoId + "  bitRate change to " + dfNum);
                         bitRate = dfNum;
                     }
-                    String isMp4 = json_obj["seed"].ToString();
-                    if (isMp4.Equals("1"))
+                    String seed = json_obj["seed"].ToString();
+                    if (seed.Equals("1"))
                     {
                         String tsSize = json_obj["tsfilesize"][bitRate - 1].ToString();
                         if (tsSize.Equals("0"))
@@ -92,8 +91,8 @@ namespace MireMex
                     }
                     else
                     {
-                        String mp4Url = json_obj["filesize"][bitRate - 1].ToString();
-                        return Convert.ToInt64(mp4Url);
+                        String mp4Size = json_obj["filesize"][bitRate - 1].ToString();
+                        return Convert.ToInt64(mp4Size);
                     }
                 }
                 else
@@ -561,7 +560,6 @@ namespace MireMex
                                 return ret;
                             }
                             FileInfo f = new FileInfo(filePath);
-                            long existSize2 = f.Length;
                             if (f.Length == totalLen)
                             {
                                 ret = 0;
@@ -779,7 +777,6 @@ namespace MireMex
                                 OnDownloadProgress(video_id, newLen + existLen, totalLen, this);
                             }
                             FileInfo f = new FileInfo(filePath);
-                            long existSize2 = f.Length;
                             if (f.Length == totalLen)
                             {
                                 mylog.Debug(video_id + "ts package download finish prepare decompress file");
@@ -1011,7 +1008,6 @@ namespace MireMex
                 String pTime = Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalMilliseconds).ToString();
                 String log = String.Format("{{\"errCode\":{0},\"errMsg\":{1}}}", errCode, JsonConvert.ToString(errMsg));
                 int ltype = 3;
-                string user = user_id;
 
                 SHA1 sha1 = new SHA1CryptoServiceProvider();
                 String dataMd5 = String.Format("log={0}&ltype={1}&ptime={2}{3}", log, ltype, pTime, secret_key);
