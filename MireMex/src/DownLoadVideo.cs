@@ -617,37 +617,37 @@ namespace MireMex
         {
             int ret = 0;
             WebClient wc = null;
-            StreamReader sw = null;
+            StreamReader reader = null;
             try
             {
                 wc = new WebClient();
                 wc.DownloadFile(new Uri(url), filePath);
                 String[] arr = File.ReadAllLines(filePath);//读取文件所有的行，赋给array[]  
                 String line;
-                sw = new StreamReader(filePath, System.Text.Encoding.Default);
+                reader = new StreamReader(filePath, System.Text.Encoding.Default);
                 string keyName = resName + ".key";
 
                 for (int i = 0; i < arr.Length; i++)      //循环读取数组arr中读取到的行    
                 {
-                    line = sw.ReadLine();         //读取一行放到line中    
+                    line = reader.ReadLine();         //读取一行放到line中    
                     if (line.Contains(resName))
                     {
                         if (line.Contains(keyName))
                         {
-                            int i1 = line.IndexOf("\"");
-                            int i2 = line.LastIndexOf("\"");
-                            string oldKeyName = line.Substring(i1 + 1, i2 - i1 - 1);
+                            int firstQuote = line.IndexOf("\"");
+                            int lastQuote = line.LastIndexOf("\"");
+                            string oldKeyName = line.Substring(firstQuote + 1, lastQuote - firstQuote - 1);
                             arr[i] = line.Replace(oldKeyName, directPath +  keyName);
                         }
                         else
                         {
-                            int i1 = line.LastIndexOf("/");
-                            string slength = line.Substring(i1 + 1, line.Length - i1 - 1);
-                            arr[i] =directPath  + slength;
+                            int lastSlash = line.LastIndexOf("/");
+                            string fileName = line.Substring(lastSlash + 1, line.Length - lastSlash - 1);
+                            arr[i] =directPath  + fileName;
                         }
                     }
                 }
-                sw.Close();   //关闭兑StreamReader类中的数据的读取，并且释放流。  
+                reader.Close();   //关闭兑StreamReader类中的数据的读取，并且释放流。  
                 File.WriteAllLines(filePath, arr);//将数组集合里面的字符串迭代累加到m3u8中
                 if (!File.Exists(filePath))
                 {
@@ -667,7 +667,7 @@ namespace MireMex
             }
             finally
             {
-                if (sw != null) sw.Close();
+                if (reader != null) reader.Close();
                 if (wc != null) wc.Dispose();
             }
 
@@ -853,31 +853,28 @@ namespace MireMex
             return ret;
         }
 
-        private int Decompress(String GzipFile, String targetPath)
+        private int Decompress(String zipFilePath, String targetPath)
         {
             int ret = 0;
             try
             {
-                string gzipPath = targetPath;
-                if (!Directory.Exists(gzipPath)) Directory.CreateDirectory(gzipPath);
-
-                string filePath = gzipPath;
+                if (!Directory.Exists(targetPath)) Directory.CreateDirectory(targetPath);
 
                 byte[] buffer = new byte[4096];//创建一个4KB的缓冲区
                 int size = 4096;
                 ZipEntry theEntry = null;
-                using (ZipInputStream s = new ZipInputStream(File.OpenRead(GzipFile)))
+                using (ZipInputStream s = new ZipInputStream(File.OpenRead(zipFilePath)))
                 {
 
                     while ((theEntry = s.GetNextEntry()) != null)
                     {
-                        if (!IsInsideFolder(filePath, filePath + theEntry.Name))
+                        if (!IsInsideFolder(targetPath, targetPath + theEntry.Name))
                         {
                             continue;
                         }
                         if (theEntry.IsDirectory)
                         {//创建压缩文件中的文件  原压缩文件夹带的层级关系
-                            if (!Directory.Exists(filePath + theEntry.Name)) Directory.CreateDirectory(filePath + theEntry.Name);
+                            if (!Directory.Exists(targetPath + theEntry.Name)) Directory.CreateDirectory(targetPath + theEntry.Name);
                         }
                         else
                         {
@@ -886,12 +883,12 @@ namespace MireMex
                                 if (theEntry.Name.Contains("/"))
                                 {
                                     string filePathName = theEntry.Name.Remove(theEntry.Name.LastIndexOf("/") + 1);
-                                    if (!Directory.Exists(filePath + filePathName))
+                                    if (!Directory.Exists(targetPath + filePathName))
                                     {
-                                        Directory.CreateDirectory(filePath + filePathName);
+                                        Directory.CreateDirectory(targetPath + filePathName);
                                     }
                                 }
-                                using (FileStream streamWriter = File.Create(filePath + theEntry.Name))
+                                using (FileStream streamWriter = File.Create(targetPath + theEntry.Name))
                                 {
                                     while (true)
                                     {
@@ -1010,15 +1007,15 @@ namespace MireMex
                 int ltype = 3;
 
                 SHA1 sha1 = new SHA1CryptoServiceProvider();
-                String dataMd5 = String.Format("log={0}&ltype={1}&ptime={2}{3}", log, ltype, pTime, secret_key);
-                byte[] data = Encoding.UTF8.GetBytes(dataMd5);
-                byte[] result1 = sha1.ComputeHash(data);
-                String byte2String = BitConverter.ToString(result1);
+                String signText = String.Format("log={0}&ltype={1}&ptime={2}{3}", log, ltype, pTime, secret_key);
+                byte[] data = Encoding.UTF8.GetBytes(signText);
+                byte[] hash = sha1.ComputeHash(data);
+                String sign = BitConverter.ToString(hash);
 
-                byte2String = byte2String.Replace("-", "");
+                sign = sign.Replace("-", "");
 
 
-                string postData = String.Format("ptime={0}&sign={1}&log={2}&ltype={3}", pTime, byte2String, Uri.EscapeDataString(log), ltype);
+                string postData = String.Format("ptime={0}&sign={1}&log={2}&ltype={3}", pTime, sign, Uri.EscapeDataString(log), ltype);
                 byte[] Content = Encoding.UTF8.GetBytes(postData);
 
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
