@@ -48,10 +48,10 @@ namespace Elrivio.WindowService
             {
                 Directory.CreateDirectory(dirPath);
             }
-            var FileEventListener = new Comm.FileEventListener();
+            var fileEventListener = new FileEventListener();
             // Only .txt files count as signals, and their contents are never read.
-            FileEventListener.WatcherStrat(dirPath, "*.txt", true, true);
-            FileEventListener.FileCreatedEvent += FileEventListener_FileCreatedEvent;
+            fileEventListener.WatcherStrat(dirPath, "*.txt", true, true);
+            fileEventListener.FileCreatedEvent += FileEventListener_FileCreatedEvent;
         }
 
         private void FileEventListener_FileCreatedEvent(string filePath)
@@ -88,9 +88,9 @@ namespace Elrivio.WindowService
                 Directory.CreateDirectory(dirPath);
             }
             logger.Info($"开启监听播放记录删除 "+ dirPath);
-            var FileEventListener = new Comm.FileEventListener();
-            FileEventListener.WatcherStrat(dirPath, "*.txt", true, true);
-            FileEventListener.FileCreatedEvent += FileEventListenerDelete_FileCreatedEvent;
+            var fileEventListener = new FileEventListener();
+            fileEventListener.WatcherStrat(dirPath, "*.txt", true, true);
+            fileEventListener.FileCreatedEvent += FileEventListenerDelete_FileCreatedEvent;
         }
         private void FileEventListenerDelete_FileCreatedEvent(string filePath)
         {
