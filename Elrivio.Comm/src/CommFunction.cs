@@ -80,8 +80,7 @@ namespace Elrivio.Comm
                 request.Timeout = 3000;
                 using (WebResponse response = request.GetResponse())
                 {
-                    DateTime date = DateTime.Parse(response.Headers["Date"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
-                    return date.AddHours(8);
+                    return DateTime.Parse(response.Headers["Date"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal).AddHours(8);
                 }
             }
             catch (Exception e)
