@@ -152,7 +152,7 @@ namespace Elrivio.VideoDownLoad
                     return false;
                 }
                 string baseName = outerVideoId.Substring(0, outerVideoId.Length - 2);
-                List<int> rates = new List<int> { 3, 2, 1 };
+                List<int> rates = new List<int> { (int)EnumVideoQuality.超清, (int)EnumVideoQuality.高清, (int)EnumVideoQuality.标清 };
                 if (rates.Remove(bitRate))
                 {
                     rates.Insert(0, bitRate);
@@ -565,7 +565,7 @@ namespace Elrivio.VideoDownLoad
         /// </summary>
         private bool DeleteFiles(string outerVideoId, int bitRate, string videoFilePath)
         {
-            int[] rates = bitRate >= 1 && bitRate <= 3 ? new[] { bitRate } : new[] { 1, 2, 3 };
+            int[] rates = bitRate >= (int)EnumVideoQuality.标清 && bitRate <= (int)EnumVideoQuality.超清 ? new[] { bitRate } : new[] { (int)EnumVideoQuality.标清, (int)EnumVideoQuality.高清, (int)EnumVideoQuality.超清 };
             foreach (int rate in rates)
             {
                 // 文件夹不存在时 SDK 返回 -1，以下面检查磁盘的结果为准
