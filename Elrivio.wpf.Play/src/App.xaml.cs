@@ -29,12 +29,12 @@ namespace Elrivio.wpf.Play
         void App_Startup(object sender, StartupEventArgs e)
         {
             DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromMinutes(1) };
-            timer.Tick += new EventHandler(this.FulshMemor);
+            timer.Tick += new EventHandler(this.FlushMemory);
             timer.Start();
             IocContainer.GetInstance().Builder(typeof(IDependency).Assembly);
             this.DispatcherUnhandledException += App_DispatcherUnhandledException;
         }
-        public void FulshMemor(object sender, EventArgs e)
+        public void FlushMemory(object sender, EventArgs e)
         {
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
