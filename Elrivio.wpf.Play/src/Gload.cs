@@ -160,7 +160,7 @@ namespace Elrivio.wpf.Play
         /// </summary>
         public void StartService()
         {
-            Task task = Task.Run(
+            Task.Run(
                () =>
                {
                    for (int i = 0; i < WindowsServiceName.Length; i++)
@@ -178,7 +178,7 @@ namespace Elrivio.wpf.Play
         /// </summary>
         public void StopService()
         {
-            Task task = Task.Run(
+            Task.Run(
                () =>
                {
                    for (int i = 0; i < WindowsServiceName.Length; i++)
