@@ -214,7 +214,6 @@ namespace Elrivio.wpf.Play
                     loginAutoInfo = IocContainer.GetInstance().Resolve<ILoginService>().LoginAuto();
                     if (loginAutoInfo != null)
                     {
-                        string userName = string.Empty;
                         this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
                             (System.Threading.ThreadStart)delegate
                             {
@@ -222,7 +221,6 @@ namespace Elrivio.wpf.Play
                                 {
                                     txtUserName.Text = loginAutoInfo.UserName;
                                     txtPwd.Password = loginAutoInfo.UserPwd;
-                                    userName = loginAutoInfo.UserName;
                                     this.cboxPwd.IsChecked = Convert.ToBoolean(loginAutoInfo.keepPassword);
                                 }
                                 if (Convert.ToBoolean(loginAutoInfo.AutoLogin))
