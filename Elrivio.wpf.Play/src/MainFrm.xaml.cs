@@ -372,7 +372,7 @@ namespace Elrivio.wpf.Play
         {
             try
             {
-                Button orgin = sender as Button;
+                Button origin = sender as Button;
                 if (ContentPanel.Children.Count > 0)
                 {
                     // Handlers are removed from the old control before it is dropped, so the
@@ -407,28 +407,28 @@ namespace Elrivio.wpf.Play
                     upperClickBtn.Style = this.FindResource("ButtonBackground") as Style;
                 }
 
-                Uri resback = new Uri("pack://application:,,,/Resources/side_ico_" + orgin.Name + "_sel.png");
+                Uri resback = new Uri("pack://application:,,,/Resources/side_ico_" + origin.Name + "_sel.png");
                 ImageBrush background = new ImageBrush();
                 background.ImageSource = new BitmapImage(resback);
 
-                orgin.Background = background;
-                orgin.Style = this.FindResource("ButtonDisableBackground") as Style;
+                origin.Background = background;
+                origin.Style = this.FindResource("ButtonDisableBackground") as Style;
 
                 // Recorded after restyling so the next click can restore this button's normal
                 // icon.
-                upperClickBtn = orgin;//记录这一次被按下的菜单
+                upperClickBtn = origin;//记录这一次被按下的菜单
                 //我的课程
-                if (orgin.Name == btnMyClass.Name)
+                if (origin.Name == btnMyClass.Name)
                 {
                     LoadMyClass();
                 }
                 //下载课件
-                else if (orgin.Name == btnDownload.Name)
+                else if (origin.Name == btnDownload.Name)
                 {
                     LoadDownloadCourse();
                 }
                 //播放记录
-                else if (orgin.Name == btnPlayRecord.Name)
+                else if (origin.Name == btnPlayRecord.Name)
                 {
                     LoadPlayRecord();
                 }
@@ -758,11 +758,11 @@ namespace Elrivio.wpf.Play
 
                     if (new Version(remote.LastVer) > lastVer)
                     {
-                        MenuFrm.UpdateVersionFrom new233 = new MenuFrm.UpdateVersionFrom();
-                        new233.Version = remote.LastVer;
-                        new233.VersionSize = remote.LastVerSize;
-                        new233.Owner = this;
-                        new233.ShowDialog();
+                        MenuFrm.UpdateVersionFrom updateVersionFrm = new MenuFrm.UpdateVersionFrom();
+                        updateVersionFrm.Version = remote.LastVer;
+                        updateVersionFrm.VersionSize = remote.LastVerSize;
+                        updateVersionFrm.Owner = this;
+                        updateVersionFrm.ShowDialog();
                     }
                     else
                     {
@@ -868,9 +868,9 @@ namespace Elrivio.wpf.Play
                                                   downloadItemTList.ForEach(j =>
                                                   {
                                                       int indexOfClear = 0;
-                                                      string clearDesrciption = string.Empty;
+                                                      string directoryName = string.Empty;
                                                       //判断视频是否删除或需要下载的
-                                                      if (!Gload.GetInstance().DownLoadManage.IsVideoExistence(j.outerVideoId, j.VideoFilePath, ref indexOfClear, ref clearDesrciption)
+                                                      if (!Gload.GetInstance().DownLoadManage.IsVideoExistence(j.outerVideoId, j.VideoFilePath, ref indexOfClear, ref directoryName)
                                                           || j.IsDownloadState == (int)EnumDowloadState.NoSelect)
                                                       {
                                                           /////通过数据库获取下载清晰度
@@ -886,14 +886,14 @@ namespace Elrivio.wpf.Play
                                                                   indexOfClear = 1;
                                                                   break;
                                                           }
-                                                          ClassDetail clssDetail = new ClassDetail();
-                                                          clssDetail.ClassDetailId = j.ClassDetailId;
-                                                          clssDetail.ChapterID = j.ChapterID;
-                                                          clssDetail.myClassId = j.MyClassId;//我的课程Id
-                                                          clssDetail.teacherId = j.TeacherId;//教师Id
-                                                          clssDetail.name = j.name;//视频标题
-                                                          clssDetail.outerVideoId = j.outerVideoId;//欢拓视频Id
-                                                          Gload.GetInstance().DownLoadManage.AddDownLoadVideo(clssDetail.ClassDetailId, clssDetail.name, clssDetail.outerVideoId, indexOfClear, j.VideoFilePath);
+                                                          ClassDetail classDetail = new ClassDetail();
+                                                          classDetail.ClassDetailId = j.ClassDetailId;
+                                                          classDetail.ChapterID = j.ChapterID;
+                                                          classDetail.myClassId = j.MyClassId;//我的课程Id
+                                                          classDetail.teacherId = j.TeacherId;//教师Id
+                                                          classDetail.name = j.name;//视频标题
+                                                          classDetail.outerVideoId = j.outerVideoId;//欢拓视频Id
+                                                          Gload.GetInstance().DownLoadManage.AddDownLoadVideo(classDetail.ClassDetailId, classDetail.name, classDetail.outerVideoId, indexOfClear, j.VideoFilePath);
                                                       }
                                                   });
                                               });
@@ -917,8 +917,8 @@ namespace Elrivio.wpf.Play
         /// <summary>
         /// 调用磁盘错误弹出提示框
         /// </summary>
-        /// <param name="errorMeg"></param>
-        void DownLoadManage_OnHardDiskErrorEvent(string errorMeg)
+        /// <param name="errorMsg"></param>
+        void DownLoadManage_OnHardDiskErrorEvent(string errorMsg)
         {
             // The disk error may come from a download thread, so the dialog is shown on the UI
             // thread; Invoke blocks that thread until it is closed.
@@ -928,7 +928,7 @@ namespace Elrivio.wpf.Play
                      {
                          MessageBoxFrom msg = new MessageBoxFrom();
                          msg.Owner = Gload.GetInstance().MainFrm;
-                         msg.Msg = errorMeg;
+                         msg.Msg = errorMsg;
                          msg.ShowDialog();
                      }
                   )
