@@ -877,13 +877,13 @@ namespace Elrivio.wpf.Play
                                                           switch (j.Clear)
                                                           {
                                                               case "超清":
-                                                                  indexOfClear = 3;
+                                                                  indexOfClear = (int)EnumVideoQuality.超清;
                                                                   break;
                                                               case "高清":
-                                                                  indexOfClear = 2;
+                                                                  indexOfClear = (int)EnumVideoQuality.高清;
                                                                   break;
                                                               case "标清":
-                                                                  indexOfClear = 1;
+                                                                  indexOfClear = (int)EnumVideoQuality.标清;
                                                                   break;
                                                           }
                                                           ClassDetail classDetail = new ClassDetail();
