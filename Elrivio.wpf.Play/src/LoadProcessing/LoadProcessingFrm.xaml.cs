@@ -38,12 +38,12 @@ namespace Elrivio.wpf.Play.LoadProcessing
         void LoadProcessingFrm_Loaded(object sender, RoutedEventArgs e)
         {
             // The delegate's BeginInvoke runs the callback on a thread-pool thread, so the modal
-            // overlay keeps painting while the work runs. OnComplate is called on that worker
+            // overlay keeps painting while the work runs. OnComplete is called on that worker
             // thread when the callback returns.
-            Callback.BeginInvoke(OnComplate, null);
+            Callback.BeginInvoke(OnComplete, null);
         }
 
-        void OnComplate(IAsyncResult ar)
+        void OnComplete(IAsyncResult ar)
         {
             try
             {
@@ -63,7 +63,7 @@ namespace Elrivio.wpf.Play.LoadProcessing
         }
         /// <summary>
         /// Shows the overlay modally over the window that contains owner and runs callback behind
-        /// it. ShowDialog returns only after OnComplate closes the overlay. Any exception during
+        /// it. ShowDialog returns only after OnComplete closes the overlay. Any exception during
         /// setup is logged and swallowed, and in that case the callback never runs.
         /// </summary>
         public static void Show(FrameworkElement owner, Action callback, string mes = "有一种幸福，叫做等待...")
@@ -75,19 +75,19 @@ namespace Elrivio.wpf.Play.LoadProcessing
                 frm.Owner = w;
                 frm.Text = mes;
                 Point p = w.PointToScreen(new Point(0, 0));
-                Thickness ww = w.BorderThickness;
+                Thickness ownerBorder = w.BorderThickness;
                 if (w.WindowState == WindowState.Normal)
                 {
                   
 
                     // In the normal state the overlay covers the owner window's area inside its
                     // border.
-                    frm.Top =w.Top+ ww.Top;
-                    frm.Left =w.Left+ ww.Left;
+                    frm.Top =w.Top+ ownerBorder.Top;
+                    frm.Left =w.Left+ ownerBorder.Left;
                     if (owner != null)
                     {
-                        frm.Width = owner.Width - ww.Left - ww.Right;
-                        frm.Height = owner.Height - ww.Top - ww.Bottom;
+                        frm.Width = owner.Width - ownerBorder.Left - ownerBorder.Right;
+                        frm.Height = owner.Height - ownerBorder.Top - ownerBorder.Bottom;
                     }
                 }
                 else if (w.WindowState == WindowState.Maximized)
