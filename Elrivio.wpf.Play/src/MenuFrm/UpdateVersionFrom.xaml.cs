@@ -85,11 +85,11 @@ namespace Elrivio.wpf.Play.MenuFrm
 
         private void BtnUpdate_Click(object sender, RoutedEventArgs e)
         {
-            string proessName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+            string processName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
             // Starts the updater from the application's base directory, so it is found whatever
             // the working directory, and passes this process's name as its only argument. Nothing
             // here closes this dialog or the player.
-            System.Diagnostics.Process.Start(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Elrivio.AutoUpdater.exe"), proessName);
+            System.Diagnostics.Process.Start(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Elrivio.AutoUpdater.exe"), processName);
         }
 
 
