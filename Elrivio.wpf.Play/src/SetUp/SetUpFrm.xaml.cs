@@ -266,8 +266,7 @@ namespace Elrivio.wpf.Play.SetUp
             try
             {
                 var myImageBrush = new ImageBrush();
-                var ima = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_gray.png"));
-                myImageBrush.ImageSource = ima;
+                myImageBrush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_gray.png"));
                 btnDefinition.Background = myImageBrush;
                 btnDefinition.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#000000"));
             }
@@ -286,8 +285,7 @@ namespace Elrivio.wpf.Play.SetUp
             try
             {
                 var myImageBrush = new ImageBrush();
-                var ima = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_org.png"));
-                myImageBrush.ImageSource = ima;
+                myImageBrush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_org.png"));
                 btnDefinition.Background = myImageBrush;
                 btnDefinition.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF0000"));
             }
@@ -306,15 +304,13 @@ namespace Elrivio.wpf.Play.SetUp
         {
             try
             {
-                System.Windows.Forms.FolderBrowserDialog FolderDialog = new System.Windows.Forms.FolderBrowserDialog();
+                System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
 
                 // Only Cancel is ignored; any other result takes the selected path, trimmed.
-                if (FolderDialog.ShowDialog() == System.Windows.Forms.DialogResult.Cancel)
+                if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.Cancel)
                     return;
 
-                string selectdir = FolderDialog.SelectedPath.Trim();
-
-                txtOpenDialog.Text = selectdir;
+                txtOpenDialog.Text = folderDialog.SelectedPath.Trim();
             }
             catch (Exception ex)
             {
