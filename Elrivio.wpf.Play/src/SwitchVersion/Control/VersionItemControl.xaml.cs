@@ -79,8 +79,7 @@ namespace Elrivio.wpf.Play.SwitchVersion.Control
                         #region
 
                         var myImageBrush = new ImageBrush();
-                        var ima = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_org.png"));
-                        myImageBrush.ImageSource = ima;
+                        myImageBrush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_org.png"));
                         btn.Background = myImageBrush;
                         btn.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF0000"));
                         // Each button takes the size of its background image, so swapping the png
@@ -94,8 +93,7 @@ namespace Elrivio.wpf.Play.SwitchVersion.Control
                         #region
 
                         var myImageBrush = new ImageBrush();
-                        var ima = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_gray.png"));
-                        myImageBrush.ImageSource = ima;
+                        myImageBrush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_gray.png"));
                         btn.Background = myImageBrush;
                         btn.Width = myImageBrush.ImageSource.Width;
                         btn.Height = myImageBrush.ImageSource.Height;
@@ -155,8 +153,7 @@ namespace Elrivio.wpf.Play.SwitchVersion.Control
                             #region
 
                             var myImageBrush = new ImageBrush();
-                            var ima = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_org.png"));
-                            myImageBrush.ImageSource = ima;
+                            myImageBrush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_org.png"));
                             btn.Background = myImageBrush;
                             btn.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF0000"));
                             btn.Width = myImageBrush.ImageSource.Width;
@@ -168,8 +165,7 @@ namespace Elrivio.wpf.Play.SwitchVersion.Control
                             #region
 
                             var myImageBrush = new ImageBrush();
-                            var ima = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_gray.png"));
-                            myImageBrush.ImageSource = ima;
+                            myImageBrush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/btn_com_gray.png"));
                             btn.Background = myImageBrush;
                             btn.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#000000"));
                             btn.Width = myImageBrush.ImageSource.Width;
