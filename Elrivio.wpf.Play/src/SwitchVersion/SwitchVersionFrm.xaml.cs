@@ -26,7 +26,7 @@ namespace Elrivio.wpf.Play.SwitchVersion
         /// Kept from PageLoad so the choice handler can map a picked version title back to a
         /// teacher.
         /// </summary>
-        private TeacherEdition teacher;
+        private TeacherEdition teacherEdition;
         #endregion
 
         #region Property
@@ -69,10 +69,10 @@ namespace Elrivio.wpf.Play.SwitchVersion
             {
                 // If this returns null the panel stays empty, and BtnOk then closes with false
                 // unless TeacherID was set by the caller.
-                teacher = IocContainer.GetInstance().Resolve<ITeacherEditionService>().GetTeacherEdition(Gload.GetInstance().UserInfo, ClassId);
-                if (teacher != null)
+                teacherEdition = IocContainer.GetInstance().Resolve<ITeacherEditionService>().GetTeacherEdition(Gload.GetInstance().UserInfo, ClassId);
+                if (teacherEdition != null)
                 {
-                    teacher.Years.ForEach(x =>
+                    teacherEdition.Years.ForEach(x =>
                     {
                         Control.VersionItemControl itemControl = new Control.VersionItemControl();
                         // Each row gets the current year and teacher name so it can highlight the
@@ -95,7 +95,7 @@ namespace Elrivio.wpf.Play.SwitchVersion
         /// Any row's button click lands here; every row is repainted so that only the button
         /// matching both year and title stays highlighted across the whole list.
         /// </summary>
-        private void UserControl_VersionChoiceEvent(string teacherId, string versionl, string year, string classId)
+        private void UserControl_VersionChoiceEvent(string teacherId, string versionTitle, string year, string classId)
         {
             try
             {
@@ -104,13 +104,13 @@ namespace Elrivio.wpf.Play.SwitchVersion
                     Control.VersionItemControl item = PanelControl.Children[i] as Control.VersionItemControl;
                     if (item != null)
                     {
-                        item.ClearVersion(year, versionl);
+                        item.ClearVersion(year, versionTitle);
                     }
                 }
                 // The teacher name is looked up by the picked button's teacher id, not from the
                 // version title.
-                TeacherInfo _teacher = teacher.Teacher.FirstOrDefault(x => x.TeacherId == teacherId);
-                TeacherName = _teacher.TeacherName;
+                TeacherInfo teacherInfo = teacherEdition.Teacher.FirstOrDefault(x => x.TeacherId == teacherId);
+                TeacherName = teacherInfo.TeacherName;
                 TeacherID = teacherId;
                 Year = year;
                 ClassId = classId;

@@ -117,11 +117,11 @@ namespace Elrivio.wpf.Play.SwitchVersion.Control
                     string tag = btn.Tag as string;
                     // Index 1 needs an underscore in the tag, which Loaded always writes.
                     string teacherId = tag.Split('_')[1];
-                    string versionl = btn.Content.ToString();
+                    string versionTitle = btn.Content.ToString();
                     string classId = tag.Split('_')[0];
                     if (VersionChoiceEvent != null)
                     {
-                        VersionChoiceEvent(teacherId, versionl,VersionYears.Yearth, classId);
+                        VersionChoiceEvent(teacherId, versionTitle,VersionYears.Yearth, classId);
                     }
 
                 }
@@ -137,7 +137,7 @@ namespace Elrivio.wpf.Play.SwitchVersion.Control
         /// Called on every row after any pick; a button is highlighted only when this row's year
         /// label and its title both match, so all other buttons go grey with black text.
         /// </summary>
-        public void ClearVersion(string year, string versionl)
+        public void ClearVersion(string year, string versionTitle)
         {
             try
             {
@@ -148,7 +148,7 @@ namespace Elrivio.wpf.Play.SwitchVersion.Control
                         var btn = PanelControl.Children[i] as Button;
                         // The label is compared with the year plus the same "年" suffix that Loaded
                         // added, so both places must use the same format.
-                        if (lblYear.Content.ToString() == year + "年" && btn.Content.ToString() == versionl)
+                        if (lblYear.Content.ToString() == year + "年" && btn.Content.ToString() == versionTitle)
                         {
                             #region
 
