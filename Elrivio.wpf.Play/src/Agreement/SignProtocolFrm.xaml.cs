@@ -97,7 +97,7 @@ namespace Elrivio.wpf.Play.Agreement {
                 // The checks trim input, but the stored values keep any surrounding spaces.
                 protocol.trueName = txttrueName.Text;
                 protocol.userName = lbluserName.Content.ToString();
-                protocol.myClassName = lblmyClassName.Text.ToString();
+                protocol.myClassName = lblmyClassName.Text;
                 protocol.myClassId = MyclassId;
                 protocol.tel = txttel.Text;
                 protocol.bank = lblbank.Content.ToString();
