@@ -13,8 +13,8 @@ namespace Elrivio.wpf.Play.Css
              Visibility result = Visibility.Visible;
              if (value != null)
              {
-                 string values = value.ToString();
-                 if (!string.IsNullOrEmpty(values.Trim()) && values.Length > 0)
+                 string text = value.ToString();
+                 if (!string.IsNullOrEmpty(text.Trim()) && text.Length > 0)
                  {
                      result = Visibility.Collapsed;
                  }
