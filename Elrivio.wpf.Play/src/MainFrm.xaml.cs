@@ -859,22 +859,22 @@ namespace Elrivio.wpf.Play
                                               // downloads are queued in the order they were added.
                                               List<string> teacherList = downloadList.Where(x => x.MyClassId == listMyClassIds[i])
                                                              .OrderBy(x => x.AddTime).Select(x => x.TeacherId).Distinct().ToList();//获取我的课程的教师Id
-                                              teacherList.ForEach(r =>
+                                              teacherList.ForEach(teacherId =>
                                               {
                                                   // Reading i inside the lambda is safe because
                                                   // ForEach runs synchronously within the same loop
                                                   // turn.
-                                                  List<DownloadItem> downloadItemTList = downloadList.Where(x => x.MyClassId == listMyClassIds[i] && x.TeacherId == r).ToList();
-                                                  downloadItemTList.ForEach(j =>
+                                                  List<DownloadItem> downloadItemTList = downloadList.Where(x => x.MyClassId == listMyClassIds[i] && x.TeacherId == teacherId).ToList();
+                                                  downloadItemTList.ForEach(downloadItem =>
                                                   {
                                                       int indexOfClear = 0;
                                                       string directoryName = string.Empty;
                                                       //判断视频是否删除或需要下载的
-                                                      if (!Gload.GetInstance().DownLoadManage.IsVideoExistence(j.outerVideoId, j.VideoFilePath, ref indexOfClear, ref directoryName)
-                                                          || j.IsDownloadState == (int)EnumDowloadState.NoSelect)
+                                                      if (!Gload.GetInstance().DownLoadManage.IsVideoExistence(downloadItem.outerVideoId, downloadItem.VideoFilePath, ref indexOfClear, ref directoryName)
+                                                          || downloadItem.IsDownloadState == (int)EnumDowloadState.NoSelect)
                                                       {
                                                           /////通过数据库获取下载清晰度
-                                                          switch (j.Clear)
+                                                          switch (downloadItem.Clear)
                                                           {
                                                               case "超清":
                                                                   indexOfClear = (int)EnumVideoQuality.超清;
@@ -887,13 +887,13 @@ namespace Elrivio.wpf.Play
                                                                   break;
                                                           }
                                                           ClassDetail classDetail = new ClassDetail();
-                                                          classDetail.ClassDetailId = j.ClassDetailId;
-                                                          classDetail.ChapterID = j.ChapterID;
-                                                          classDetail.myClassId = j.MyClassId;//我的课程Id
-                                                          classDetail.teacherId = j.TeacherId;//教师Id
-                                                          classDetail.name = j.name;//视频标题
-                                                          classDetail.outerVideoId = j.outerVideoId;//欢拓视频Id
-                                                          Gload.GetInstance().DownLoadManage.AddDownLoadVideo(classDetail.ClassDetailId, classDetail.name, classDetail.outerVideoId, indexOfClear, j.VideoFilePath);
+                                                          classDetail.ClassDetailId = downloadItem.ClassDetailId;
+                                                          classDetail.ChapterID = downloadItem.ChapterID;
+                                                          classDetail.myClassId = downloadItem.MyClassId;//我的课程Id
+                                                          classDetail.teacherId = downloadItem.TeacherId;//教师Id
+                                                          classDetail.name = downloadItem.name;//视频标题
+                                                          classDetail.outerVideoId = downloadItem.outerVideoId;//欢拓视频Id
+                                                          Gload.GetInstance().DownLoadManage.AddDownLoadVideo(classDetail.ClassDetailId, classDetail.name, classDetail.outerVideoId, indexOfClear, downloadItem.VideoFilePath);
                                                       }
                                                   });
                                               });
