@@ -169,8 +169,8 @@ namespace Elrivio.wpf.Play.PlayVideo
         {
             try
             {
-                bool? Close = new MessageBoxFrom { Owner = this, Msg = "确定要关闭" + lblCourseName.Content + "教程吗" }.ShowDialog();
-                if (Close == true)
+                bool? msgResult = new MessageBoxFrom { Owner = this, Msg = "确定要关闭" + lblCourseName.Content + "教程吗" }.ShowDialog();
+                if (msgResult == true)
                 {
                     LoadProcessingFrm.Show(this, () =>
                     {
@@ -521,8 +521,8 @@ namespace Elrivio.wpf.Play.PlayVideo
         {
             try
             {
-                HwndSource mainWindowSrc = System.Windows.Interop.HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle);
-                mainWindowSrc.AddHook(WpfHandleWinowMsg);
+                HwndSource hwndSource = System.Windows.Interop.HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle);
+                hwndSource.AddHook(WpfHandleWindowMsg);
             }
             catch (Exception ex)
             {
@@ -531,7 +531,7 @@ namespace Elrivio.wpf.Play.PlayVideo
 
         }
 
-        public IntPtr WpfHandleWinowMsg(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        public IntPtr WpfHandleWindowMsg(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             try
             {
@@ -612,19 +612,19 @@ namespace Elrivio.wpf.Play.PlayVideo
 
                 var processList = processes.Where(x => processNameList.Contains(x.ProcessName.ToLower())).ToList();
 
-                bool isAdd = false;
+                bool hasBlackProcess = false;
 
                 try
                 {
-                    // isAdd becomes true exactly when at least one blacklisted process is running.
-                    processList.ForEach(x => { isAdd = true; });
+                    // hasBlackProcess becomes true exactly when at least one blacklisted process is running.
+                    processList.ForEach(x => { hasBlackProcess = true; });
                 }
                 catch (Exception)
                 {
-                    isAdd = false;
+                    hasBlackProcess = false;
                 }
 
-                if (isAdd)
+                if (hasBlackProcess)
                 {
                     // The timer is stopped before the save and the dialog so that a second tick
                     // cannot raise another violation while the modal dialog is open. If the user
