@@ -107,7 +107,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
             InitializeComponent();
             RegistrationEvent();
         }
-        private DateTime time = DateTime.Now;
+        private DateTime timerStartTime = DateTime.Now;
         private bool networkState = true;
         /// <summary>
         /// 注册事件
@@ -311,7 +311,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                         this.ClassDetailList.MyClassChapter.ForEach(x =>
                         {
                             MenuChapterControl menuChapterControl = new MenuChapterControl();
-                            menuChapterControl.TelescopicEvent += UserContrl_TelescopicEvent;
+                            menuChapterControl.TelescopicEvent += MenuChapterControl_TelescopicEvent;
                             menuChapterControl.CourseChapter = x;
                             // The indices are searched only in the first chapter, while the index
                             // is still -1. If the lesson is not there, FindIndex gives -1 and the
@@ -338,8 +338,8 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
         /// <summary>
         /// 收缩事件
         /// </summary>
-        /// <param name="userContrl"></param>
-        private void UserContrl_TelescopicEvent(UserControl userContrl)
+        /// <param name="userControl"></param>
+        private void MenuChapterControl_TelescopicEvent(UserControl userControl)
         {
             try
             {
@@ -348,7 +348,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     MenuChapterControl menuChapterControl = item as MenuChapterControl;
                     // Collapses every chapter except the one that raised the event, so at most one
                     // stays expanded.
-                    if (menuChapterControl.CourseChapterGuid != (userContrl as MenuChapterControl).CourseChapterGuid)
+                    if (menuChapterControl.CourseChapterGuid != (userControl as MenuChapterControl).CourseChapterGuid)
                     {
                         menuChapterControl.Unload();
                     }
@@ -764,12 +764,12 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
 
         }
 
-        private void SetSpeedButton(Button btn, string Color, object tag)
+        private void SetSpeedButton(Button btn, string color, object tag)
         {
             try
             {
                 btn.Tag = tag;
-                btn.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Color));
+                btn.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(color));
             }
             catch (Exception ex)
             {
@@ -851,7 +851,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 // index.
                 this.SetPlayState(chapterIndex, this.CurrentPlayJoinIndex);
                 //播放质量
-                int playRet = 0;
+                int bitRate = 0;
                 this.mediaPlay.StartPosition = new TimeSpan(0);
                 //判断课程是否下载
                 DownloadItem downloadItem = DownloadItemList.FirstOrDefault(x => x.MyClassId == CurrentPlayClass.myClassId && x.outerVideoId == CurrentPlayClass.outerVideoId);
@@ -860,13 +860,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (downloadItem.Clear)
                     {
                         case "超清":
-                            playRet = 3;
+                            bitRate = 3;
                             break;
                         case "高清":
-                            playRet = 2;
+                            bitRate = 2;
                             break;
                         case "标清":
-                            playRet = 1;
+                            bitRate = 1;
                             break;
                     }
 
@@ -877,17 +877,17 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (btnDefinition.Content.ToString())
                     {
                         case "超清":
-                            playRet = 3;
+                            bitRate = 3;
                             break;
                         case "高清":
-                            playRet = 2;
+                            bitRate = 2;
                             break;
                         case "标清":
-                            playRet = 1;
+                            bitRate = 1;
                             break;
                     }
                 }
-                PlayVideo(CurrentPlayClass, playRet);
+                PlayVideo(CurrentPlayClass, bitRate);
             }
             catch (Exception ex)
             {
@@ -945,7 +945,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 }
                 this.SetPlayState(chapterIndex, this.CurrentPlayJoinIndex);
                 //播放质量
-                int playRet = 0;
+                int bitRate = 0;
                 //判断课程是否下载
                 DownloadItem downloadItem = DownloadItemList.FirstOrDefault(x => x.MyClassId == CurrentPlayClass.myClassId && x.outerVideoId == CurrentPlayClass.outerVideoId);
                 if (downloadItem != null)
@@ -953,13 +953,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (downloadItem.Clear)
                     {
                         case "超清":
-                            playRet = 3;
+                            bitRate = 3;
                             break;
                         case "高清":
-                            playRet = 2;
+                            bitRate = 2;
                             break;
                         case "标清":
-                            playRet = 1;
+                            bitRate = 1;
                             break;
                     }
 
@@ -969,18 +969,18 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (btnDefinition.Content.ToString())
                     {
                         case "超清":
-                            playRet = 3;
+                            bitRate = 3;
                             break;
                         case "高清":
-                            playRet = 2;
+                            bitRate = 2;
                             break;
                         case "标清":
-                            playRet = 1;
+                            bitRate = 1;
                             break;
                     }
                 }
                 this.mediaPlay.StartPosition = new TimeSpan(0);
-                PlayVideo(CurrentPlayClass, playRet);
+                PlayVideo(CurrentPlayClass, bitRate);
             }
             catch (Exception ex)
             {
@@ -1004,7 +1004,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 // Taken from the list by index; the courseDetail argument is not used.
                 CurrentPlayClass = ClassDetailList.MyClassChapter[CurrentPlayChapterIndex].MyClassDetail[CurrentPlayJoinIndex];
                 //播放质量
-                int playRet = 0;
+                int bitRate = 0;
                 //判断课程是否下载
                 DownloadItem downloadItem = DownloadItemList.FirstOrDefault(x => x.MyClassId == CurrentPlayClass.myClassId && x.outerVideoId == CurrentPlayClass.outerVideoId);
                 if (downloadItem != null)
@@ -1012,13 +1012,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (downloadItem.Clear)
                     {
                         case "超清":
-                            playRet = 3;
+                            bitRate = 3;
                             break;
                         case "高清":
-                            playRet = 2;
+                            bitRate = 2;
                             break;
                         case "标清":
-                            playRet = 1;
+                            bitRate = 1;
                             break;
                     }
 
@@ -1028,18 +1028,18 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (btnDefinition.Content.ToString())
                     {
                         case "超清":
-                            playRet = 3;
+                            bitRate = 3;
                             break;
                         case "高清":
-                            playRet = 2;
+                            bitRate = 2;
                             break;
                         case "标清":
-                            playRet = 1;
+                            bitRate = 1;
                             break;
                     }
                 }
                 this.mediaPlay.StartPosition = new TimeSpan(0);
-                PlayVideo(CurrentPlayClass, playRet);
+                PlayVideo(CurrentPlayClass, bitRate);
             }
             catch (Exception ex)
             {
@@ -1125,10 +1125,10 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     PlayVideoFrm playVideoFrm = Gload.GetInstance().CurrentPlayWindow as PlayVideoFrm;
 
                     string filePath = string.Empty;
-                    // Uses a local file only when its download state is 1. The match is by
+                    // Uses a local file only when its download is complete. The match is by
                     // ClassDetailId through the CurrentPlayClass property rather than the
                     // parameter; both are the same in every call shown.
-                    DownloadItem downloadItem = DownloadItemList.FirstOrDefault(x => x.MyClassId == currentPlayClass.myClassId && x.ClassDetailId == CurrentPlayClass.ClassDetailId && x.IsDownloadState == 1);
+                    DownloadItem downloadItem = DownloadItemList.FirstOrDefault(x => x.MyClassId == currentPlayClass.myClassId && x.ClassDetailId == CurrentPlayClass.ClassDetailId && x.IsDownloadState == (int)EnumDownloadState.下载完成);
                     if (downloadItem != null)
                     {
                         // The local file's video id replaces the lesson's, so what is loaded and
@@ -1324,7 +1324,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 }
                 // The progress timer starts only once the media reports it has started, so the
                 // slider Maximum is already set before it is read.
-                StartTime();
+                StartTimer();
             }
             catch (Exception ex)
             {
@@ -1334,8 +1334,8 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
         /// <summary>
         /// 播放结束
         /// </summary>
-        /// <param name="obj"></param>
-        private void MediaPlay_EndPlayEvent(TimeSpan obj)
+        /// <param name="duration"></param>
+        private void MediaPlay_EndPlayEvent(TimeSpan duration)
         {
             try
             {
@@ -1357,19 +1357,19 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
         /// <summary>
         /// 开始定时器
         /// </summary>
-        private void StartTime()
+        private void StartTimer()
         {
             try
             {
                 // The timer is created once and reused for every lesson; PlayVideo, the
-                // end-of-lesson handler and Unloaded only stop it, and StartTime restarts it.
+                // end-of-lesson handler and Unloaded only stop it, and StartTimer restarts it.
                 if (readDataTimer == null)
                 {
                     readDataTimer = new Timer();
                     readDataTimer.Interval = 1000;
-                    // Elapsed runs on a thread-pool thread, so theout must marshal every UI access
-                    // through the Dispatcher.
-                    readDataTimer.Elapsed += new ElapsedEventHandler(theout);
+                    // Elapsed runs on a thread-pool thread, so ReadDataTimer_Elapsed must marshal
+                    // every UI access through the Dispatcher.
+                    readDataTimer.Elapsed += new ElapsedEventHandler(ReadDataTimer_Elapsed);
                     readDataTimer.AutoReset = true;
                     readDataTimer.Enabled = true;
                 }
@@ -1377,7 +1377,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 {
                     // Resets the reference for the 10-second network probe so it counts from the
                     // start of the current lesson.
-                    time = DateTime.Now;
+                    timerStartTime = DateTime.Now;
                     readDataTimer.Start();
                 }
             }
@@ -1386,14 +1386,14 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 logger.Error(ex);
             }
         }
-        public void theout(object source, System.Timers.ElapsedEventArgs e)
+        public void ReadDataTimer_Elapsed(object source, System.Timers.ElapsedEventArgs e)
         {
             try
             {
                 // Elapsed time since playback started, in whole seconds; the network is probed
                 // only when it is a multiple of 10, e.g. at 0, 10, 20 s. The 1000 ms interval
                 // drifts, so a tick can land on 9.99 s and skip a probe.
-                var timeSpan = DateTime.Now.Subtract(time);
+                var timeSpan = DateTime.Now.Subtract(timerStartTime);
                 if ((int)timeSpan.TotalSeconds % 10 == 0)
                 {
                     networkState = CommFunction.IsNetworkAvailable("");
@@ -1411,9 +1411,9 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                         DownloadItem downloadItem = DownloadItemList.FirstOrDefault(x => x.MyClassId == CurrentPlayClass.myClassId && x.outerVideoId == CurrentPlayClass.outerVideoId);
                         if (downloadItem != null)
                         {
-                            int playRet = 0;
+                            int bitRate = 0;
                             string filePath = string.Empty;
-                            if (Gload.GetInstance().DownLoadManage.IsVideoExistence(downloadItem.outerVideoId, downloadItem.VideoFilePath, ref playRet, ref filePath))
+                            if (Gload.GetInstance().DownLoadManage.IsVideoExistence(downloadItem.outerVideoId, downloadItem.VideoFilePath, ref bitRate, ref filePath))
                             {
                                 // A local copy exists but in a different quality from the one
                                 // shown. Replaying with bitRate 0 lets PlayVideo take the quality
@@ -1442,8 +1442,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                         if (this.videoSchedule.Maximum >= currPosition && currPosition > 0)
                         {
                             this.videoSchedule.Value = currPosition;
-                            string timeString = Position.ToString("hh':'mm':'ss''");
-                            this.lblPlayingNow.Content = timeString;
+                            this.lblPlayingNow.Content = Position.ToString("hh':'mm':'ss''");
                         }
                     }
                     // Quality switching is allowed only while the network is up; offline only the
@@ -1683,7 +1682,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                         Elrivio.wpf.Play.MessageBox.DownloadMsgFrm downloadMsgFrm = new Elrivio.wpf.Play.MessageBox.DownloadMsgFrm();
                         downloadMsgFrm.Msg = videoDownload.Msg;
                         downloadMsgFrm.IsSeeList = false;
-                        downloadMsgFrm.Owner = (Gload.GetInstance().CurrentPlayWindow as Window);
+                        downloadMsgFrm.Owner = Gload.GetInstance().CurrentPlayWindow;
                         downloadMsgFrm.ShowDialog();
                     }
                 }
@@ -1744,17 +1743,17 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
             try
             {
                 // Defaults to 1 when the label matches no known quality.
-                int playRet = 1;
+                int bitRate = 1;
                 switch (btnDefinition.Content.ToString())
                 {
                     case "超清":
-                        playRet = 3;
+                        bitRate = 3;
                         break;
                     case "高清":
-                        playRet = 2;
+                        bitRate = 2;
                         break;
                     case "标清":
-                        playRet = 1;
+                        bitRate = 1;
                         break;
                 }
                 string userId = Gload.GetInstance().UserInfo.UserId;
@@ -1771,7 +1770,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 // format PlayRecordPosition is parsed from.
                 vpr.Position = ((int)this.videoSchedule.Value).ToString();
                 vpr.VideoTime = ((int)this.videoSchedule.Maximum).ToString();
-                vpr.BitRate = playRet.ToString();
+                vpr.BitRate = bitRate.ToString();
                 vpr.EndTime = this.EndTime;
                 vpr.JointIndex = this.CurrentPlayJoinIndex.ToString();
                 vpr.ChapterIndex = this.CurrentPlayChapterIndex.ToString();
