@@ -26,7 +26,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
         /// <summary>
         /// 网络检测
         /// </summary>
-        private bool networkAvaiable = true;
+        private bool networkAvailable = true;
         private bool isMin = false;
         public bool IsMin
         {
@@ -57,7 +57,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
         {
             InitializeComponent();
             this.Unloaded += MediaPlay_Unloaded;
-            this.Loaded += WpfVideoControl_Loaded;
+            this.Loaded += MediaPlay_Loaded;
         }
         /// <summary>
         /// 移除事件
@@ -90,7 +90,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void WpfVideoControl_Loaded(object sender, RoutedEventArgs e)
+        private void MediaPlay_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -189,7 +189,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 currentPosition = Media.endPosition;
                 // currentPosition is only updated here, so networkchanged resumes from the last
                 // end point.
-                if (currentPosition != Media.NaturalDuration.TimeSpan && !networkAvaiable)
+                if (currentPosition != Media.NaturalDuration.TimeSpan && !networkAvailable)
                 {
                     Media.Position = currentPosition;
                 }
@@ -235,10 +235,10 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
         {
             try
             {
-                networkAvaiable = e.IsAvailable;
+                networkAvailable = e.IsAvailable;
                 // Only streamed playback (PlayType 0) reacts to network changes. Local files keep
                 // playing without the overlay.
-                if (PlayType == 0 && !networkAvaiable)
+                if (PlayType == 0 && !networkAvailable)
                 {
                     // NetworkAvailabilityChanged is raised on a background thread, so the overlay
                     // changes are marshalled to the UI dispatcher. Nothing is updated when the
@@ -252,7 +252,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                         }));
                     }
                 }
-                else if (PlayType == 0 && networkAvaiable)
+                else if (PlayType == 0 && networkAvailable)
                 {
                     // The same marshalling rule applies as in the network-lost branch.
                     if (this.Dispatcher.Thread != System.Threading.Thread.CurrentThread)
@@ -266,8 +266,8 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                                 // milliseconds are dropped. For example, 0:02:05.700 gives 125,
                                 // and the resume point is one second earlier, 0:02:04, but never
                                 // before the start.
-                                int sconds = currentPosition.Hours * 60 * 60 + currentPosition.Minutes * 60 + currentPosition.Seconds;
-                                TimeSpan position = new TimeSpan(0, 0, Math.Max(sconds - 1, 0));
+                                int seconds = currentPosition.Hours * 60 * 60 + currentPosition.Minutes * 60 + currentPosition.Seconds;
+                                TimeSpan position = new TimeSpan(0, 0, Math.Max(seconds - 1, 0));
                                 // SetPosition also shows the loading overlay. Media_SeekingEnded
                                 // or Media_BufferingEnded hides it again.
                                 SetPosition(position);
@@ -345,18 +345,18 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                         if (Gload.GetInstance().DownLoadManage.downLoadFile != null && !string.IsNullOrEmpty(videoFilePath) && Gload.GetInstance().DownLoadManage.downLoadFile.VideoID != videoId
                             || !string.IsNullOrEmpty(videoFilePath) && Gload.GetInstance().DownLoadManage.downLoadFile == null)
                         {
-                            int _bitRate = 0;
-                            string videoName = string.Empty;
-                            if (Gload.GetInstance().DownLoadManage.IsVideoExistence(videoId, videoFilePath, ref _bitRate, ref videoName))
+                            int localBitRate = 0;
+                            string directoryName = string.Empty;
+                            if (Gload.GetInstance().DownLoadManage.IsVideoExistence(videoId, videoFilePath, ref localBitRate, ref directoryName))
                             {
                                 // A local file is used only if its stored bit rate equals the
                                 // requested one. Otherwise playType stays 0 and the video is
                                 // streamed.
-                                if (_bitRate == bitRate)
+                                if (localBitRate == bitRate)
                                 {
                                     playType = 1;
                                     dockPanelNetworkChange.Visibility = Visibility.Hidden;
-                                    bitRate = _bitRate;
+                                    bitRate = localBitRate;
                                     if (!String.IsNullOrEmpty(videoFilePath))
                                     {
                                         // The path is normalised to forward slashes with a
