@@ -218,55 +218,54 @@ namespace Elrivio.wpf.Play.VideoDownload
                             //添加到数据库
                             if (downloadItemList.FirstOrDefault(x => x.ClassDetailId == myCheckedDownLoadJointControlList[i].JoinDetail.ClassDetailId) == null)
                             {
-                                string id = Guid.NewGuid().ToString();
-                                DownloadItem itme = new DownloadItem();
-                                itme.ParentClassid = ParentClassid;
-                                itme.MyClassId = ClassDetailList.Id;
-                                itme.MyClassName = MyClassName;
-                                itme.ChapterID = myCheckedDownLoadJointControlList[i].ChapterID;
-                                itme.ChapterName = myCheckedDownLoadJointControlList[i].ChapterName.Replace("\r\n", "").Replace("\n", "");
-                                itme.ChapterIndex = Convert.ToInt64(myCheckedDownLoadJointControlList[i].ChapterIndex);
-                                itme.ClassDetailId = myCheckedDownLoadJointControlList[i].JoinDetail.ClassDetailId;
-                                itme.dCourseId = myCheckedDownLoadJointControlList[i].JoinDetail.dCourseId;
-                                itme.name = myCheckedDownLoadJointControlList[i].JoinDetail.name;
-                                itme.JointIndex = Convert.ToInt64(myCheckedDownLoadJointControlList[i].Index);
-                                itme.TeacherId = myCheckedDownLoadJointControlList[i].JoinDetail.teacherId;
-                                itme.TeacherName = ClassDetailList.TeacherName;
-                                itme.YearTh = ClassDetailList.YearTh;
-                                itme.Clear = definition;
+                                DownloadItem item = new DownloadItem();
+                                item.ParentClassid = ParentClassid;
+                                item.MyClassId = ClassDetailList.Id;
+                                item.MyClassName = MyClassName;
+                                item.ChapterID = myCheckedDownLoadJointControlList[i].ChapterID;
+                                item.ChapterName = myCheckedDownLoadJointControlList[i].ChapterName.Replace("\r\n", "").Replace("\n", "");
+                                item.ChapterIndex = myCheckedDownLoadJointControlList[i].ChapterIndex;
+                                item.ClassDetailId = myCheckedDownLoadJointControlList[i].JoinDetail.ClassDetailId;
+                                item.dCourseId = myCheckedDownLoadJointControlList[i].JoinDetail.dCourseId;
+                                item.name = myCheckedDownLoadJointControlList[i].JoinDetail.name;
+                                item.JointIndex = myCheckedDownLoadJointControlList[i].Index;
+                                item.TeacherId = myCheckedDownLoadJointControlList[i].JoinDetail.teacherId;
+                                item.TeacherName = ClassDetailList.TeacherName;
+                                item.YearTh = ClassDetailList.YearTh;
+                                item.Clear = definition;
                                 // An empty orders value becomes 0. A value that is not numeric
                                 // throws, and the catch below then turns it into a false return
                                 // with nothing saved.
-                                itme.Orders = !string.IsNullOrEmpty(myCheckedDownLoadJointControlList[i].JoinDetail.orders) ? Convert.ToInt32(myCheckedDownLoadJointControlList[i].JoinDetail.orders) : 0;
-                                itme.outerVideoId = myCheckedDownLoadJointControlList[i].JoinDetail.outerVideoId;
-                                itme.UserId = Gload.GetInstance().UserInfo.UserId;
+                                item.Orders = !string.IsNullOrEmpty(myCheckedDownLoadJointControlList[i].JoinDetail.orders) ? Convert.ToInt32(myCheckedDownLoadJointControlList[i].JoinDetail.orders) : 0;
+                                item.outerVideoId = myCheckedDownLoadJointControlList[i].JoinDetail.outerVideoId;
+                                item.UserId = Gload.GetInstance().UserInfo.UserId;
 
-                                string FfileLocalUrl = string.Empty;
+                                string directoryName = string.Empty;
                                 //是否存在
-                                bool videoStatus = Gload.GetInstance().DownLoadManage.IsVideoExistence(myCheckedDownLoadJointControlList[i].JoinDetail.outerVideoId, videoPath, ref clear, ref FfileLocalUrl);
+                                bool videoStatus = Gload.GetInstance().DownLoadManage.IsVideoExistence(myCheckedDownLoadJointControlList[i].JoinDetail.outerVideoId, videoPath, ref clear, ref directoryName);
 
                                 // A file found on disk is recorded as complete, with size and
                                 // received bytes both set to its length. Otherwise the task starts
                                 // at zero bytes and is queued.
                                 if (!videoStatus)
                                 {
-                                    itme.VideoSize = 0;
-                                    itme.ReceiveBytes = 0;
-                                    itme.IsDownloadState = 0;
+                                    item.VideoSize = 0;
+                                    item.ReceiveBytes = 0;
+                                    item.IsDownloadState = (int)EnumDownloadState.未完成;
                                 }
                                 else
                                 {
-                                    Int64 directoryLenth = Gload.GetInstance().DownLoadManage.GetDirectoryLength(FfileLocalUrl);
-                                    itme.VideoSize = directoryLenth;
-                                    itme.ReceiveBytes = directoryLenth;
-                                    itme.IsDownloadState = 1;
+                                    Int64 directoryLength = Gload.GetInstance().DownLoadManage.GetDirectoryLength(directoryName);
+                                    item.VideoSize = directoryLength;
+                                    item.ReceiveBytes = directoryLength;
+                                    item.IsDownloadState = (int)EnumDownloadState.下载完成;
                                 }
 
-                                itme.EndTime = EndTime;
-                                itme.VideoFilePath = videoPath;
-                                itme.AddTime = DateTime.Now;
-                                itme.UpdateTime = DateTime.Now;
-                                dItemlist.Add(itme);
+                                item.EndTime = EndTime;
+                                item.VideoFilePath = videoPath;
+                                item.AddTime = DateTime.Now;
+                                item.UpdateTime = DateTime.Now;
+                                dItemlist.Add(item);
 
                                 if (!videoStatus)
                                 {
@@ -302,10 +301,10 @@ namespace Elrivio.wpf.Play.VideoDownload
             bool isState = false;
             this.Dispatcher.Invoke(new Action(() => 
             {
-                MessageBoxFrom MsgForm = new MessageBoxFrom();
-                MsgForm.Owner = this;
-                MsgForm.Msg = msg;
-                isState = MsgForm.ShowDialog().Value;
+                MessageBoxFrom msgForm = new MessageBoxFrom();
+                msgForm.Owner = this;
+                msgForm.Msg = msg;
+                isState = msgForm.ShowDialog().Value;
             }));
             return isState;
         }
@@ -588,8 +587,6 @@ namespace Elrivio.wpf.Play.VideoDownload
                     ClassDetailList = IocContainer.GetInstance().Resolve<IClassDetailService>().GetDetail(Gload.GetInstance().UserInfo, MyClassId, "0", TeacherId);
                     if (ClassDetailList != null && ClassDetailList.MyClassChapter != null && ClassDetailList.MyClassChapter.Count > 0 && ClassDetailList!=null)
                     {
-                        List<DownLoadChapterControl> downLoadChapterControlList = new List<DownLoadChapterControl>();
-
                         //生成章节
                         int index = 0;
                         string backgroundColor = "#EEEEEE";
@@ -646,10 +643,10 @@ namespace Elrivio.wpf.Play.VideoDownload
                 // returned null. An empty chapter list shows nothing.
                 if (ClassDetailList == null)
                 {
-                    MessageBoxFrom MsgForm = new MessageBoxFrom();
-                    MsgForm.Owner = Gload.GetInstance().MainFrm;
-                    MsgForm.Msg = "加载课程详情页章节列表失败";
-                    MsgForm.ShowDialog();
+                    MessageBoxFrom msgForm = new MessageBoxFrom();
+                    msgForm.Owner = Gload.GetInstance().MainFrm;
+                    msgForm.Msg = "加载课程详情页章节列表失败";
+                    msgForm.ShowDialog();
                 }
 
             }
