@@ -112,7 +112,6 @@ namespace Elrivio.wpf.Play.VideoDownload.Control
                     cboxItemChapter.Content = Chapter.ChapterName;
                     if (Chapter.MyClassDetail != null && Chapter.MyClassDetail.Count > 0)
                     {
-                        int index = 0;
                         Chapter.MyClassDetail.OrderBy(x => Convert.ToInt32(x.orders)).ToList().ForEach(x =>
                         {
                             DownLoadJointControl item = new DownLoadJointControl();
@@ -146,8 +145,6 @@ namespace Elrivio.wpf.Play.VideoDownload.Control
                             PanelControl.Height += item.Height;
                             this.Height += item.Height;
                             PanelControl.Children.Add(item);
-
-                            index++;
                         });
 
                         // When every lesson already has a stored task, the chapter is locked as
@@ -178,8 +175,8 @@ namespace Elrivio.wpf.Play.VideoDownload.Control
             {
                 for (int i = 0; i < PanelControl.Children.Count; i++)
                 {
-                    DownLoadJointControl downLoadJointConteol = PanelControl.Children[i] as DownLoadJointControl;
-                    downLoadJointConteol.SetChecxbox(isChecked);
+                    DownLoadJointControl downLoadJointControl = PanelControl.Children[i] as DownLoadJointControl;
+                    downLoadJointControl.SetCheckbox(isChecked);
                 }
                 // A locked chapter keeps its checkbox unchanged, while the lessons themselves
                 // still receive the new state.
@@ -202,16 +199,16 @@ namespace Elrivio.wpf.Play.VideoDownload.Control
         {
             try
             {
-                List<DownLoadJointControl> DownLoadJointControlList = new List<DownLoadJointControl>();
+                List<DownLoadJointControl> downLoadJointControlList = new List<DownLoadJointControl>();
                 for (int i = 0; i < PanelControl.Children.Count; i++)
                 {
                     DownLoadJointControl myDownLoadJointControl = PanelControl.Children[i] as DownLoadJointControl;
                     if (myDownLoadJointControl.GetIsChecked())
                     {
-                        DownLoadJointControlList.Add(myDownLoadJointControl);
+                        downLoadJointControlList.Add(myDownLoadJointControl);
                     }
                 }
-                return DownLoadJointControlList;
+                return downLoadJointControlList;
             }
             catch (Exception ex)
             {
@@ -223,26 +220,26 @@ namespace Elrivio.wpf.Play.VideoDownload.Control
         /// <summary>
         /// 选择课程下载
         /// </summary>
-        /// <param name="obj"></param>
-        private void GloadEvent_DownLoadJointCheckedEvent(bool obj)
+        /// <param name="isChecked"></param>
+        private void GloadEvent_DownLoadJointCheckedEvent(bool isChecked)
         {
             try
             {
                 // This handler is subscribed to a static event, so it runs for every chapter
                 // whenever any lesson anywhere changes. It recomputes this chapter's box from its
                 // own lessons.
-                int num =0;
+                int checkedCount =0;
                 for (int i = 0; i < PanelControl.Children.Count; i++)
                 {
                     DownLoadJointControl myDownLoadJointControl = PanelControl.Children[i] as DownLoadJointControl;
                     if (myDownLoadJointControl.GetIsChecked())
                     {
-                        num++;
+                        checkedCount++;
                     }
                 }
 
                 // A chapter with no lessons has 0 == 0, so it gets marked as checked.
-                if (num == PanelControl.Children.Count)
+                if (checkedCount == PanelControl.Children.Count)
                 {
                     cboxItemChapter.IsChecked = true;
                 }

@@ -100,7 +100,7 @@ namespace Elrivio.wpf.Play.VideoDownload.Control
                         ImgDownLoad.Visibility = Visibility.Collapsed;
                         lblDownLoadMsg.Content = "等待下载";
                     }
-                    // A queued or finished intro is forced checked and disabled, so SetChecxbox
+                    // A queued or finished intro is forced checked and disabled, so SetCheckbox
                     // leaves it alone because it only acts on enabled boxes.
                     cboxJoin.IsChecked = true;
                     cboxJoin.IsEnabled = false;
@@ -122,8 +122,8 @@ namespace Elrivio.wpf.Play.VideoDownload.Control
             {
                 string filePath = string.Empty;
                 // The service fills both ref values, but only the returned flag is used here.
-                int isdownloadok = 1;
-                bool isVideoExistence = Gload.GetInstance().DownLoadManage.IsVideoExistence(DownloadCourseJoint.outerVideoId, DownloadCourseJoint.VideoFilePath, ref isdownloadok, ref filePath);
+                int bitRate = 1;
+                bool isVideoExistence = Gload.GetInstance().DownLoadManage.IsVideoExistence(DownloadCourseJoint.outerVideoId, DownloadCourseJoint.VideoFilePath, ref bitRate, ref filePath);
                 if (isVideoExistence)
                 {
                     return true;
@@ -163,7 +163,7 @@ namespace Elrivio.wpf.Play.VideoDownload.Control
         /// 改变checkbox状态
         /// </summary>
         /// <param name="isChecked"></param>
-        public void SetChecxbox(bool isChecked)
+        public void SetCheckbox(bool isChecked)
         {
             try
             {
