@@ -433,15 +433,13 @@ namespace Elrivio.wpf.Play.PlayVideo
                     // Volume moves in steps of 1. Down never passes a negative value to SetVolume,
                     // and 0 is set directly when the volume is already at or below zero; Up sets
                     // no upper limit here.
-                    double volume = playVideoControl.GetVolume() + 1;
-                    playVideoControl.SetVolume(volume);
+                    playVideoControl.SetVolume(playVideoControl.GetVolume() + 1);
                 }
                 else if (e.Key == Key.Down)
                 {
                     if (playVideoControl.GetVolume() > 0)
                     {
-                        double volume = playVideoControl.GetVolume() - 1;
-                        playVideoControl.SetVolume(volume);
+                        playVideoControl.SetVolume(playVideoControl.GetVolume() - 1);
                     }
                     else
                     {

@@ -1233,8 +1233,8 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
         /// <summary>
         /// 视频开始播放
         /// </summary>
-        /// <param name="time"></param>
-        private void MediaPlay_StartPlayEvent(TimeSpan time)
+        /// <param name="duration"></param>
+        private void MediaPlay_StartPlayEvent(TimeSpan duration)
         {
             try
             {
@@ -1242,8 +1242,8 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 videoSchedule.Value = 0;
                 // The slider works in whole seconds, e.g. a duration of 00:45:30.6 gives Maximum
                 // 2730. Days are ignored, so this assumes videos shorter than 24 hours.
-                videoSchedule.Maximum = time.Hours * 60 * 60 + time.Minutes * 60 + time.Seconds;
-                this.lblPlayCountTime.Content = time.ToString("hh':'mm':'ss''");
+                videoSchedule.Maximum = duration.Hours * 60 * 60 + duration.Minutes * 60 + duration.Seconds;
+                this.lblPlayCountTime.Content = duration.ToString("hh':'mm':'ss''");
                 VolumeSchedule.Maximum = 10;
                 // The player volume runs 0..1 and the slider 0..10, so 0.5 shows as 5.
                 VolumeSchedule.Value = mediaPlay.GetVolume() * 10;
@@ -1474,12 +1474,10 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     // 300-wide slider with Maximum 2730 gives 1365 seconds. Dragging left of or
                     // past the track can give a value outside the range, which the slider clamps.
                     double per = 1.0 / slider.ActualWidth * p.X;
-                    double value = slider.Maximum * per;
-                    slider.Value = value;
+                    slider.Value = slider.Maximum * per;
                     // Seeks to whole seconds from the slider value after clamping, not from the
                     // raw computed value.
-                    TimeSpan timeSpan = new TimeSpan(0, 0, Convert.ToInt32(videoSchedule.Value));
-                    this.mediaPlay.SetPosition(timeSpan);
+                    this.mediaPlay.SetPosition(new TimeSpan(0, 0, Convert.ToInt32(videoSchedule.Value)));
                 }
             }
             catch (Exception ex)
@@ -1551,13 +1549,11 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 // which can lag the true position by up to a second.
                 if (videoSchedule.Maximum > videoSchedule.Value + 15)
                 {
-                    TimeSpan timeSpan = new TimeSpan(0, 0, Convert.ToInt32(videoSchedule.Value + 15));
-                    this.mediaPlay.SetPosition(timeSpan);
+                    this.mediaPlay.SetPosition(new TimeSpan(0, 0, Convert.ToInt32(videoSchedule.Value + 15)));
                 }
                 else
                 {
-                    TimeSpan timeSpan = new TimeSpan(0, 0, Convert.ToInt32(videoSchedule.Maximum));
-                    this.mediaPlay.SetPosition(timeSpan);
+                    this.mediaPlay.SetPosition(new TimeSpan(0, 0, Convert.ToInt32(videoSchedule.Maximum)));
                 }
             }
             catch (Exception ex)
@@ -1576,13 +1572,11 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 // Steps back 15 seconds, clamped at 0.
                 if (videoSchedule.Value - 15 > 0)
                 {
-                    TimeSpan timeSpan = new TimeSpan(0, 0, Convert.ToInt32(videoSchedule.Value - 15));
-                    this.mediaPlay.SetPosition(timeSpan);
+                    this.mediaPlay.SetPosition(new TimeSpan(0, 0, Convert.ToInt32(videoSchedule.Value - 15)));
                 }
                 else
                 {
-                    TimeSpan timeSpan = new TimeSpan(0, 0, 0);
-                    this.mediaPlay.SetPosition(timeSpan);
+                    this.mediaPlay.SetPosition(new TimeSpan(0, 0, 0));
                 }
             }
             catch (Exception ex)
