@@ -64,10 +64,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
                 // directly; every UI change inside it goes through the Dispatcher.
                 Elrivio.wpf.Play.LoadProcessing.LoadProcessingFrm.Show(Gload.GetInstance().MainFrm, () =>
                 {
-                    string ErrorMSg = string.Empty;
-                    IClassListService IClassListService = IocContainer.GetInstance().Resolve<IClassListService>();
+                    string errorMsg = string.Empty;
+                    IClassListService classListService = IocContainer.GetInstance().Resolve<IClassListService>();
                     //获取学生班级
-                    List<Elrivio.Entity.ClassList> classinfolist = IClassListService.GetUsercourse(Gload.GetInstance().UserInfo,ref ErrorMSg);
+                    List<Elrivio.Entity.ClassList> classinfolist = classListService.GetUsercourse(Gload.GetInstance().UserInfo,ref errorMsg);
                     //如果是有班级
                     if (classinfolist != null && classinfolist.Count > 0)
                     {
@@ -80,12 +80,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
                         {
                             Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
                             {
-                                FirstClassControl First = new FirstClassControl();
-                                First.Index = index;
-                                First.ClassInfo = item;
-                                First.TelescopicEvent += UserContrl_TelescopicEvent;
-                                PanelControl.Children.Add(First);
-                                index++; ;
+                                FirstClassControl firstClassControl = new FirstClassControl();
+                                firstClassControl.Index = index;
+                                firstClassControl.ClassInfo = item;
+                                firstClassControl.TelescopicEvent += UserControl_TelescopicEvent;
+                                PanelControl.Children.Add(firstClassControl);
+                                index++;
                             })).Wait();
                         }
                         return;
@@ -144,7 +144,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
         /// 伸缩一级班级
         /// </summary>
         /// <param name="userControl"></param>
-        private void UserContrl_TelescopicEvent(UserControl userControl)
+        private void UserControl_TelescopicEvent(UserControl userControl)
         {
             try
             {
@@ -153,10 +153,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
                 // cast would throw here.
                 foreach (var item in PanelControl.Children)
                 {
-                    var v = item as FirstClassControl;
-                    if (v.FirstClassGuid != (userControl as FirstClassControl).FirstClassGuid)
+                    var firstClassControl = item as FirstClassControl;
+                    if (firstClassControl.FirstClassGuid != (userControl as FirstClassControl).FirstClassGuid)
                     {
-                        v.Unload();
+                        firstClassControl.Unload();
                     }
                 }
             }
@@ -173,10 +173,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
         {
             try
             {
-                IClassListService IClassListService = IocContainer.GetInstance().Resolve<IClassListService>();
+                IClassListService classListService = IocContainer.GetInstance().Resolve<IClassListService>();
                 // The user's stored class data is deleted first, so the reload fetches it again
                 // instead of reusing it.
-                IClassListService.DeleteALL(Gload.GetInstance().UserInfo.UserId);
+                classListService.DeleteALL(Gload.GetInstance().UserInfo.UserId);
                 LoadFirstClass();
             }
             catch (Exception ex)
