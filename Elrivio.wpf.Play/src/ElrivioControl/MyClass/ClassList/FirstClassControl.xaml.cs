@@ -183,10 +183,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
                 // offline.
                 if (!CommFunction.IsNetworkAvailable("") && !isSigned)
                 {
-                    Elrivio.wpf.Play.MessageBox.MessageBoxFrom MessageBoxFrom = new Elrivio.wpf.Play.MessageBox.MessageBoxFrom();
-                    MessageBoxFrom.Owner = Gload.GetInstance().MainFrm;
-                    MessageBoxFrom.Msg = "互联网连接错误，无法签暑《" + ClassInfo.XieyiName + "协议》";
-                    MessageBoxFrom.ShowDialog();
+                    Elrivio.wpf.Play.MessageBox.MessageBoxFrom messageBoxFrom = new Elrivio.wpf.Play.MessageBox.MessageBoxFrom();
+                    messageBoxFrom.Owner = Gload.GetInstance().MainFrm;
+                    messageBoxFrom.Msg = "互联网连接错误，无法签暑《" + ClassInfo.XieyiName + "协议》";
+                    messageBoxFrom.ShowDialog();
                     return;
                 }
                 if (!isSigned)
@@ -198,25 +198,25 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
                     signProtocolFrm.ProtocolName = ClassInfo.XieyiName;
                     signProtocolFrm.MyclassId = ClassInfo.MyClassId;
                     signProtocolFrm.Owner = Gload.GetInstance().MainFrm;
-                    bool? dilogResult = signProtocolFrm.ShowDialog();
+                    bool? dialogResult = signProtocolFrm.ShowDialog();
                     //确认签署协议
-                    if (dilogResult == true)
+                    if (dialogResult == true)
                     {
-                        Elrivio.wpf.Play.Agreement.ConfirmProtocolFrm ConfirmProtocolFrm = new Elrivio.wpf.Play.Agreement.ConfirmProtocolFrm();
-                        ConfirmProtocolFrm.MyclassId = ClassInfo.MyClassId;
-                        ConfirmProtocolFrm.AddProtoco = signProtocolFrm.AddProtoco;
-                        ConfirmProtocolFrm.Owner = Gload.GetInstance().MainFrm;
-                        dilogResult = ConfirmProtocolFrm.ShowDialog();
+                        Elrivio.wpf.Play.Agreement.ConfirmProtocolFrm confirmProtocolFrm = new Elrivio.wpf.Play.Agreement.ConfirmProtocolFrm();
+                        confirmProtocolFrm.MyclassId = ClassInfo.MyClassId;
+                        confirmProtocolFrm.AddProtoco = signProtocolFrm.AddProtoco;
+                        confirmProtocolFrm.Owner = Gload.GetInstance().MainFrm;
+                        dialogResult = confirmProtocolFrm.ShowDialog();
                         //确认协议了重新加载点击
-                        if (dilogResult == false && ConfirmProtocolFrm.AddProtoco != null)
+                        if (dialogResult == false && confirmProtocolFrm.AddProtoco != null)
                         {
-                            AddProtoco = ConfirmProtocolFrm.AddProtoco;
+                            AddProtoco = confirmProtocolFrm.AddProtoco;
                             // This re-enters the handler with isSigned still false, so the loop
                             // continues until the user confirms or cancels.
                             this.btnTelescopic_Click(btnTelescopic, null);
                         }
                         //重新加载班级
-                        else if (dilogResult == true)
+                        else if (dialogResult == true)
                         {
                             // After a confirmed signature the class is fetched again, so its
                             // agreement flag and labels are up to date. If the fetch returns null,
@@ -257,7 +257,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
                 // are only hidden and shown.
                 if (PanelControl.Children.Count == 0)//没显示 
                 {
-                    LoadSecodary();
+                    LoadSecondary();
                     btnImg.Source = new BitmapImage(new Uri("pack://application:,,,/Resources/com_ico_org_down.png"));
                 }
                 else if (PanelControl.Visibility == Visibility.Visible)//显示
@@ -308,7 +308,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
         /// <summary>
         /// 加载副班级
         /// </summary>
-        void LoadSecodary()
+        void LoadSecondary()
         {
             try
             {
@@ -403,12 +403,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
             {
                 if (!CommFunction.IsNetworkAvailable(""))
                 {
-                    Elrivio.wpf.Play.MessageBox.MessageBoxFrom MessageBoxFrom = new Elrivio.wpf.Play.MessageBox.MessageBoxFrom();
-                    MessageBoxFrom.Owner = Gload.GetInstance().MainFrm;
+                    Elrivio.wpf.Play.MessageBox.MessageBoxFrom messageBoxFrom = new Elrivio.wpf.Play.MessageBox.MessageBoxFrom();
+                    messageBoxFrom.Owner = Gload.GetInstance().MainFrm;
                     // Any existing "协议" is stripped before it is appended, so the title never
                     // shows it twice.
-                    MessageBoxFrom.Msg = "互联网连接错误，无法阅读《" + ClassInfo.XieyiName.Replace("协议", "") + "协议》";
-                    MessageBoxFrom.ShowDialog();
+                    messageBoxFrom.Msg = "互联网连接错误，无法阅读《" + ClassInfo.XieyiName.Replace("协议", "") + "协议》";
+                    messageBoxFrom.ShowDialog();
                     return;
                 }
                 Elrivio.wpf.Play.Agreement.ContractedProtocolFrm contractedProtocolFrm = new Elrivio.wpf.Play.Agreement.ContractedProtocolFrm();
