@@ -47,41 +47,41 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.ClassList
                 // The parent class is remembered so that this class list reopens with it expanded.
                 Gload.GetInstance().MyClassId = myClassId;
                 this.lblClassName.Focus();
-                var vr = new Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails.CourseClassControl();
-                vr.Width = this.Width;
-                vr.EndTime = EndTime;
-                vr.ParentClassid = myClassId;
-                vr.MyClassName = ClassName;
+                var courseClassControl = new Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails.CourseClassControl();
+                courseClassControl.Width = this.Width;
+                courseClassControl.EndTime = EndTime;
+                courseClassControl.ParentClassid = myClassId;
+                courseClassControl.MyClassName = ClassName;
                 // A missing new-version id or a value of "0" means only the old version exists, so
                 // the course opens with no version prompt.
                 if (string.IsNullOrEmpty(NewClassId) || NewClassId == "0")
                 {
                     //处理同意二级页面重复加载问题
-                    vr.Name = "CourseClassControl" + (ClassId ?? "");
-                    vr.Id = ClassId;
-                    GloadEvent.UserControlSwitchHandle(vr);
+                    courseClassControl.Name = "CourseClassControl" + (ClassId ?? "");
+                    courseClassControl.Id = ClassId;
+                    GloadEvent.UserControlSwitchHandle(courseClassControl);
                 }
                 else if (NewClassId != "0")
                 {
                     Elrivio.wpf.Play.MessageBox.EditionMsgFrm frm = new MessageBox.EditionMsgFrm();
                     frm.Owner = Gload.GetInstance().MainFrm;
-                    var isTrue = frm.ShowDialog();
+                    var dialogResult = frm.ShowDialog();
                     // Closing the version dialog without confirming opens nothing.
-                    if (isTrue.Value)
+                    if (dialogResult.Value)
                     {
                         // Version 1 opens the course under its new-version id. Any other choice
                         // opens it under the old class id.
                         if (frm.Version == 1)
                         {
                             //新版
-                            vr.Id = NewClassId;
-                            GloadEvent.UserControlSwitchHandle(vr);
+                            courseClassControl.Id = NewClassId;
+                            GloadEvent.UserControlSwitchHandle(courseClassControl);
                         }
                         else
                         {
                             //旧版
-                            vr.Id = ClassId;
-                            GloadEvent.UserControlSwitchHandle(vr);
+                            courseClassControl.Id = ClassId;
+                            GloadEvent.UserControlSwitchHandle(courseClassControl);
                         }
                     }
                 }
