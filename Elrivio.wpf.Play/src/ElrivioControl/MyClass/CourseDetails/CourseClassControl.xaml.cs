@@ -102,11 +102,11 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
             // as 1 through the service, so later clicks skip the dialog.
             if (!Convert.ToBoolean(ClassDetailList.IsDown))
             {
-                SafeguardAgreement safeguawrdAgreement = new SafeguardAgreement();
-                safeguawrdAgreement.Owner = Gload.GetInstance().MainFrm;
-                safeguawrdAgreement.MyclassId = ClassDetailList.MyClassId;
+                SafeguardAgreement safeguardAgreement = new SafeguardAgreement();
+                safeguardAgreement.Owner = Gload.GetInstance().MainFrm;
+                safeguardAgreement.MyclassId = ClassDetailList.MyClassId;
                 //弹出学员自律守则 同意后为学员班获取下载视频权限
-                if ((bool)safeguawrdAgreement.ShowDialog())
+                if ((bool)safeguardAgreement.ShowDialog())
                 {
                     ClassDetailList.IsDown = 1;
                     IocContainer.GetInstance().Resolve<IClassDetailService>().UpdateCourseDetail(ClassDetailList);
@@ -241,7 +241,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
                 this.ClassDetailList.MyClassChapter.ForEach(x =>
                 {
                     CourseChapterControl courseChapterControl = new CourseChapterControl();
-                    courseChapterControl.TelescopicEvent += UserContrl_TelescopicEvent;
+                    courseChapterControl.TelescopicEvent += UserControl_TelescopicEvent;
                     // Index 0 marks the first chapter, which expands itself on load.
                     courseChapterControl.Index = index;
                     courseChapterControl.EndTime = this.EndTime;
@@ -305,7 +305,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
         /// 班级伸缩是关闭其它班级伸缩事件处理
         /// </summary>
         /// <param name="userControl"></param>
-        private void UserContrl_TelescopicEvent(UserControl userControl)
+        private void UserControl_TelescopicEvent(UserControl userControl)
         {
             try
             {
@@ -336,8 +336,8 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
                 {
                     // MyClassId "0" means no version has been chosen, so the base class Id is used
                     // to look up downloads.
-                    string MyClassId = this.MyClassId != "0" ? this.MyClassId : Id;
-                    downloadList = IocContainer.GetInstance().Resolve<IDownloadItemService>().GetByMyClassIdAndTeacherName(MyClassId, ClassDetailList.TeacherName, Gload.GetInstance().UserInfo.UserId);
+                    string myClassId = this.MyClassId != "0" ? this.MyClassId : Id;
+                    downloadList = IocContainer.GetInstance().Resolve<IDownloadItemService>().GetByMyClassIdAndTeacherName(myClassId, ClassDetailList.TeacherName, Gload.GetInstance().UserInfo.UserId);
                 }
             }
             catch (Exception e)
