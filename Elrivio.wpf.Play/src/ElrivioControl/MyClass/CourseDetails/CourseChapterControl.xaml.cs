@@ -276,7 +276,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
                     CourseJointControl courseJointControl = panelCourseJoint.Children[i] as CourseJointControl;
                     if (courseJointControl != null)
                     {
-                        courseJointControl.SetPlatState(courseDetail.dCourseId);
+                        courseJointControl.SetPlayState(courseDetail.dCourseId);
                     }
                     if (courseJointControl.CourseDetail.dCourseId == courseDetail.dCourseId)
                     {

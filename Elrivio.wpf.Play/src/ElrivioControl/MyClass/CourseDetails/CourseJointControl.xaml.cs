@@ -91,12 +91,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
                         DownloadItem downLoadItem = DownloadList.FirstOrDefault(n => n.ClassDetailId == CourseDetail.ClassDetailId);
                         if (downLoadItem != null)
                         {
-                            int vid = 0;
-                            string filepath = string.Empty;
+                            int bitRate = 0;
+                            string directoryName = string.Empty;
                             // "Downloaded" is shown only when the video file exists and the
                             // record's download state is 1. A missing file or any other state
                             // hides the label.
-                            if (Gload.GetInstance().DownLoadManage.IsVideoExistence(CourseDetail.outerVideoId, downLoadItem.VideoFilePath, ref vid, ref filepath) && downLoadItem.IsDownloadState == 1)
+                            if (Gload.GetInstance().DownLoadManage.IsVideoExistence(CourseDetail.outerVideoId, downLoadItem.VideoFilePath, ref bitRate, ref directoryName) && downLoadItem.IsDownloadState == (int)EnumDownloadState.下载完成)
                             {
                                 this.Dispatcher.Invoke(() =>
                                 {
@@ -231,7 +231,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
         /// 设置课件状态
         /// </summary>
         /// <param name="courseId"></param>
-        public void SetPlatState(string courseId)
+        public void SetPlayState(string courseId)
         {
             try
             {
@@ -241,7 +241,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
                     ImageBrush background = new ImageBrush();
                     background.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/list_ico_playBtn.png"));
                     btnPlay.Background = background;
-                    btnCourseName.Foreground = (System.Windows.Media.Brush)new SolidColorBrush((System.Windows.Media.Color)ColorConverter.ConvertFromString("#A0A0A0"));
+                    btnCourseName.Foreground = new SolidColorBrush((System.Windows.Media.Color)ColorConverter.ConvertFromString("#A0A0A0"));
                 }
                 //班级存在版本的课件
                 else if (CourseDetail.dCourseId == courseId)
