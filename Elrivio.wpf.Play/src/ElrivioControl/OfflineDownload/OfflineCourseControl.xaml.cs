@@ -138,12 +138,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         {
             try
             {
-                ItemOfflineCourse select = sender as ItemOfflineCourse;
-                if (select.DownloadList.Count > 0)
+                ItemOfflineCourse itemOfflineCourse = sender as ItemOfflineCourse;
+                if (itemOfflineCourse.DownloadList.Count > 0)
                 {
                     // All rows on a tile share class and teacher, so the first row stands for the
                     // whole group. An empty tile does nothing.
-                    GloadEvent.UserControlSwitchHandle(new SecondaryControl() { MyClassId = select.DownloadList[0].MyClassId, TeacherId = select.DownloadList[0].TeacherId, ParentClassid = select.DownloadList[0].ParentClassid });
+                    GloadEvent.UserControlSwitchHandle(new SecondaryControl() { MyClassId = itemOfflineCourse.DownloadList[0].MyClassId, TeacherId = itemOfflineCourse.DownloadList[0].TeacherId, ParentClassid = itemOfflineCourse.DownloadList[0].ParentClassid });
                 }
             }
             catch (Exception ex)
@@ -156,12 +156,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         {
             try
             {
-                var messageBoxFrom = new MessageBoxFrom()
+                var dialogResult = new MessageBoxFrom()
                 {
                     Owner = Gload.GetInstance().MainFrm,
                     Msg = "你确定要全部删除"
                 }.ShowDialog();
-                if (messageBoxFrom == true)
+                if (dialogResult == true)
                 {
                     LoadProcessingFrm.Show(Gload.GetInstance().MainFrm, () =>
                     {
@@ -174,13 +174,13 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                             switch (x.Clear)
                             {
                                 case "标清":
-                                    visClearDefinition = 1;
+                                    visClearDefinition = (int)Entity.EnumVideoQuality.标清;
                                     break;
                                 case "高清":
-                                    visClearDefinition = 2;
+                                    visClearDefinition = (int)Entity.EnumVideoQuality.高清;
                                     break;
                                 case "超清":
-                                    visClearDefinition = 3;
+                                    visClearDefinition = (int)Entity.EnumVideoQuality.超清;
                                     break;
                                 default:
                                     break;
