@@ -51,12 +51,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         {
             try
             {
-                var messageBoxFrom = new MessageBoxFrom()
+                var dialogResult = new MessageBoxFrom()
                 {
                     Owner = Gload.GetInstance().MainFrm,
                     Msg = "你确定要全部开始下载吗？"
                 }.ShowDialog();
-                if (messageBoxFrom == true)
+                if (dialogResult == true)
                 {
                     LoadProcessingFrm.Show(Gload.GetInstance().MainFrm, () =>
                     {
@@ -96,12 +96,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         {
             try
             {
-                var messageBoxFrom = new MessageBoxFrom()
+                var dialogResult = new MessageBoxFrom()
                 {
                     Owner = Gload.GetInstance().MainFrm,
                     Msg = "你确定要全部暂停吗？"
                 }.ShowDialog();
-                if (messageBoxFrom == true)
+                if (dialogResult == true)
                 {
                     LoadProcessingFrm.Show(Gload.GetInstance().MainFrm, () =>
                     {
@@ -133,12 +133,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         {
             try
             {
-                var messageBoxFrom = new MessageBoxFrom()
+                var dialogResult = new MessageBoxFrom()
                 {
                     Owner = Gload.GetInstance().MainFrm,
                     Msg = "你确定要全部删除吗？"
                 }.ShowDialog();
-                if (messageBoxFrom == true)
+                if (dialogResult == true)
                 {
                     LoadProcessingFrm.Show(Gload.GetInstance().MainFrm, () =>
                     {
@@ -155,13 +155,13 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                                 switch (x.Clear)
                                 {
                                     case "标清":
-                                        visClearDefinition = 1;
+                                        visClearDefinition = (int)Entity.EnumVideoQuality.标清;
                                         break;
                                     case "高清":
-                                        visClearDefinition = 2;
+                                        visClearDefinition = (int)Entity.EnumVideoQuality.高清;
                                         break;
                                     case "超清":
-                                        visClearDefinition = 3;
+                                        visClearDefinition = (int)Entity.EnumVideoQuality.超清;
                                         break;
                                     default:
                                         break;
