@@ -176,11 +176,11 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         {
             try
             {
-                // The quality values returned by reference are not used here. Only whether the
+                // The quality and directory returned by reference are not used here. Only whether the
                 // file exists matters.
                 int vtype = 1;
-                string videoQuality = string.Empty;
-                return Gload.GetInstance().DownLoadManage.IsVideoExistence(downLoadItem.outerVideoId, downLoadItem.VideoFilePath, ref vtype, ref videoQuality);
+                string directoryName = string.Empty;
+                return Gload.GetInstance().DownLoadManage.IsVideoExistence(downLoadItem.outerVideoId, downLoadItem.VideoFilePath, ref vtype, ref directoryName);
             }
             catch (Exception ex)
             {
@@ -331,8 +331,8 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
             {
                 if (DownloadList != null)
                 {
-                    var dowamLoad = DownloadList.FirstOrDefault(x => x.ClassDetailId == classDetailId);
-                    if (dowamLoad != null)
+                    var downloadItem = DownloadList.FirstOrDefault(x => x.ClassDetailId == classDetailId);
+                    if (downloadItem != null)
                     {
                         string quality = string.Empty;
                         // realBitRate 1, 2 and 3 map to the three quality names. Any other value
@@ -340,17 +340,17 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                         // must match its switch.
                         switch (realBitRate)
                         {
-                            case 1:
+                            case (int)EnumVideoQuality.标清:
                                 quality = EnumVideoQuality.标清.ToString();
                                 break;
-                            case 2:
+                            case (int)EnumVideoQuality.高清:
                                 quality = EnumVideoQuality.高清.ToString();
                                 break;
-                            case 3:
+                            case (int)EnumVideoQuality.超清:
                                 quality = EnumVideoQuality.超清.ToString();
                                 break;
                         }
-                        dowamLoad.Clear = quality;
+                        downloadItem.Clear = quality;
                     }
                 }
             }
