@@ -170,12 +170,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                 // still receives the whole list. The height is summed afresh for each build.
                 height = 0;
                 DownloadList.Where(x => x.ChapterID == ChapterID).OrderBy(x=>x.Orders).ToList().ForEach(x => {
-                    JointControl _jointControl = new JointControl();
-                    _jointControl.DownLoadJoint = x;
-                    _jointControl.DownloadList = DownloadList;
-                    _jointControl.DeleteJointEvent += UserControl_DeleteJointEvent;
-                    panelCourseJoint.Children.Add(_jointControl);
-                    height += _jointControl.Height;
+                    JointControl jointControl = new JointControl();
+                    jointControl.DownLoadJoint = x;
+                    jointControl.DownloadList = DownloadList;
+                    jointControl.DeleteJointEvent += UserControl_DeleteJointEvent;
+                    panelCourseJoint.Children.Add(jointControl);
+                    height += jointControl.Height;
                 });
                 
                 panelCourse.Visibility = Visibility.Visible;
@@ -226,7 +226,6 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                     ImageBrush background = new ImageBrush();
                     background.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/com_list_ico_right.png"));
                     btnItemImage.Background = background;
-                    height = panelCourseJoint.DesiredSize.Height;
                     panelCourseJoint.Visibility = Visibility.Hidden;
                     panelCourse.Visibility = Visibility.Collapsed;
                     panelCourseJoint.Height = 0;
@@ -251,17 +250,17 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                     LoadJoint();
                     CourseJointHidden();
                 }
-                List<JointControl> _DownloadJointList = new List<JointControl>();
+                List<JointControl> downloadJointList = new List<JointControl>();
                 for (int i = 0; i < panelCourseJoint.Children.Count; i++)
                 {
                     // Children that are not JointControl are skipped.
                     JointControl jointControl = panelCourseJoint.Children[i] as JointControl;
                     if (jointControl != null)
                     {
-                        _DownloadJointList.Add(jointControl);
+                        downloadJointList.Add(jointControl);
                     }
                 }
-                return _DownloadJointList;
+                return downloadJointList;
             }
             catch (Exception ex)
             {
@@ -275,16 +274,16 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         /// </summary>
         void LoadDownloadItemList()
         {
-            string _MyClassId = "";
-            string _TeacherId = "";
+            string myClassId = "";
+            string teacherId = "";
             // DownloadList must not be null; the class and teacher ids are taken from its first
             // item, and with no items the query runs without ids from any item.
             if (DownloadList.Count > 0)
             {
-                _MyClassId = DownloadList[0].MyClassId;
-                _TeacherId = DownloadList[0].TeacherId;
+                myClassId = DownloadList[0].MyClassId;
+                teacherId = DownloadList[0].TeacherId;
             }
-            DownloadList = IocContainer.GetInstance().Resolve<IDownloadItemService>().GetByMyClassIdAndTeacherID(_MyClassId, _TeacherId, Gload.GetInstance().DownLoadManage.userInfo.UserId);
+            DownloadList = IocContainer.GetInstance().Resolve<IDownloadItemService>().GetByMyClassIdAndTeacherID(myClassId, teacherId, Gload.GetInstance().DownLoadManage.userInfo.UserId);
         }
 
     }
