@@ -127,11 +127,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                             // with the text shown to the user.
                             isRepeat = IocContainer.GetInstance().Resolve<ICourseApiService>().Repeat(ref msg, Gload.GetInstance().UserInfo);
                         }
-                        string classid = DownLoadJoint.MyClassId;
                         // May block on a server call. It never returns null: on failure it returns
                         // an empty ClassDetailList, and when the server gives nothing it builds
                         // the list from the local downloads.
-                        ClassDetailList classDetailList = LoadClassDetailList(classid);
+                        ClassDetailList classDetailList = LoadClassDetailList(DownLoadJoint.MyClassId);
                         if (classDetailList != null)
                         {
                             // The Wait() blocks the loading action until the UI work has finished,
@@ -142,10 +141,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                                 //检测角色结果，跳转播放页面
                                 if (!isRepeat)
                                 {
-                                    MessageBoxFrom from = new MessageBoxFrom();
-                                    from.Owner = Gload.GetInstance().MainFrm;
-                                    from.Msg = msg;
-                                    bool? result = from.ShowDialog();
+                                    MessageBoxFrom messageBox = new MessageBoxFrom();
+                                    messageBox.Owner = Gload.GetInstance().MainFrm;
+                                    messageBox.Msg = msg;
+                                    bool? result = messageBox.ShowDialog();
                                     // Confirming the refusal dialog raises the relist event,
                                     // marked as exit. Closing it any other way only aborts
                                     // playback.
@@ -203,10 +202,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                 // Shown when the row has no outerVideoId, so there is no video to play.
                 try
                 {
-                    var from = new MessageBoxFrom();
-                    from.Owner = Gload.GetInstance().MainFrm;
-                    from.Msg = "暂时不存在该教程视频";
-                    from.ShowDialog();
+                    var messageBox = new MessageBoxFrom();
+                    messageBox.Owner = Gload.GetInstance().MainFrm;
+                    messageBox.Msg = "暂时不存在该教程视频";
+                    messageBox.ShowDialog();
                 }
                 catch (Exception ex)
                 {
@@ -221,11 +220,11 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         {
             // Returns the server's lesson list for the class. If the server returns null, an
             // offline list is rebuilt from DownloadList, grouped by ChapterID.
-            IClassDetailService ClassDetailService = null;
+            IClassDetailService classDetailService = null;
             try
             {
-                ClassDetailService = IocContainer.GetInstance().Resolve<IClassDetailService>();
-                ClassDetailList classDetailList = ClassDetailService.GetDetail(Gload.GetInstance().UserInfo, id, "0", DownLoadJoint.TeacherId);
+                classDetailService = IocContainer.GetInstance().Resolve<IClassDetailService>();
+                ClassDetailList classDetailList = classDetailService.GetDetail(Gload.GetInstance().UserInfo, id, "0", DownLoadJoint.TeacherId);
                 if (classDetailList == null)
                 {
                     classDetailList = new ClassDetailList();
@@ -317,10 +316,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         {
             try
             {
-                var from = new MessageBoxFrom();
-                from.Owner = Gload.GetInstance().MainFrm;
-                from.Msg = "你确定要删除吗？";
-                if (from.ShowDialog() == true)
+                var messageBox = new MessageBoxFrom();
+                messageBox.Owner = Gload.GetInstance().MainFrm;
+                messageBox.Msg = "你确定要删除吗？";
+                if (messageBox.ShowDialog() == true)
                 {
                     DeleteDownLoadVideo();
                 }
@@ -342,14 +341,14 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                 {
                     lblCourseName.Text = DownLoadJoint.name;//名称
                     lblCourseName.ToolTip = DownLoadJoint.name.ToString();
-                    string videoFullPath = DownLoadJoint.VideoFilePath;
+                    string directoryName = DownLoadJoint.VideoFilePath;
                     // Also sets BitRate and the quality label as a side effect.
-                    bool isExistence = IsVideoExistence(ref videoFullPath);
+                    bool isExistence = IsVideoExistence(ref directoryName);
                     long vdoSize = DownLoadJoint.VideoSize;
                     long rBytes = DownLoadJoint.ReceiveBytes;
                     // A row counts as finished only when the file exists and the saved state is 1.
                     // If the file is missing, the row is treated as not downloaded.
-                    if (isExistence && DownLoadJoint.IsDownloadState == 1)//文件存在以及数据状态下载完毕
+                    if (isExistence && DownLoadJoint.IsDownloadState == (int)EnumDownloadState.下载完成)//文件存在以及数据状态下载完毕
                     {
                         IsDownloadState = true;
                         this.btnPlay.Visibility = System.Windows.Visibility.Visible;
@@ -377,7 +376,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                             this.DownloadProgress.Value = (!isExistence && rBytes < DownLoadJoint.VideoSize) ? rBytes : 0;
                             this.DownloadProgress.Visibility = System.Windows.Visibility.Visible;
                             this.txtDownloadSpeed.Text = "等待下载";
-                            this.txtDownloadSpeed.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
+                            this.txtDownloadSpeed.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
                             this.lblCourseName.Width = 300;
                             this.lblDownloadSpeed.Visibility = System.Windows.Visibility.Visible;
                         }
@@ -438,7 +437,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
         /// <summary>
         /// The byte count from the previous progress event, used to work out the speed shown.
         /// </summary>
-        private long upperReceiveBytes;
+        private long previousReceiveBytes;
         /// <summary>
         /// 视频下载进度
         /// </summary>
@@ -457,7 +456,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                         // UI thread and blocks the caller until it finishes.
                         this.Dispatcher.Invoke(() =>
                         {
-                            double speed = (receiveBytes - upperReceiveBytes) / 1024.0;
+                            double speed = (receiveBytes - previousReceiveBytes) / 1024.0;
                             if (speed > 1024)
                             {
                                 this.txtDownloadSpeed.Text = (speed / 1024.0).ToString("0.00") + "Mb/s";
@@ -466,7 +465,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                             {
                                 this.txtDownloadSpeed.Text = speed.ToString("0.00") + "kb/s";
                             }
-                            upperReceiveBytes = receiveBytes;
+                            previousReceiveBytes = receiveBytes;
                             DownloadProgress.Maximum = totalBytes;//文件大小
                             // A collapsed bar means this is the first progress seen for a row that
                             // loaded without a size. The row switches to the downloading look, and
@@ -480,16 +479,16 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                                 // Putting "0" in front keeps the text a valid number. For example,
                                 // 1048576 becomes "01048576", which gives 1.00Mb.
                                 this.txtDownloadSpeed.Text = (double.Parse("0" + totalBytes) / 1024.0 / 1024.0).ToString("0.00") + "Mb";
-                                this.txtDownloadSpeed.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
-                                this.lblCourseName.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
-                                this.lblDownloadSize.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));//文件已下载大小
-                                this.lblDefinition.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
+                                this.txtDownloadSpeed.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
+                                this.lblCourseName.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
+                                this.lblDownloadSize.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));//文件已下载大小
+                                this.lblDefinition.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
                                 this.UpdateDownloadButton(IsDownloadState);
                             }
                             else if (lblDownloadSize.Content == null)
                             {
                                 this.lblDownloadSize.Content = (double.Parse("0" + totalBytes) / 1024.0 / 1024.0).ToString("0.00") + "Mb";
-                                this.lblDownloadSize.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
+                                this.lblDownloadSize.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
                             }
                             this.DownloadProgress.Value = receiveBytes;
                         });
@@ -556,7 +555,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                             if (totalBytes > 0)
                             {
                                 this.lblDownloadSize.Content = (double.Parse("0" + totalBytes) / 1024.0 / 1024.0).ToString("0.00") + "Mb";
-                                this.lblDownloadSize.Foreground = (Brush)new SolidColorBrush(
+                                this.lblDownloadSize.Foreground = new SolidColorBrush(
                                     (Color)ColorConverter.ConvertFromString("#ED5934"));
                             }
                             this.IsDownloadState = true;
@@ -567,9 +566,9 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                             this.btnDownload.Visibility = System.Windows.Visibility.Collapsed;
                             this.DownloadProgress.Visibility = System.Windows.Visibility.Collapsed;
                             this.lblDownloadSpeed.Visibility = System.Windows.Visibility.Collapsed;
-                            this.lblDownloadSize.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
-                            this.lblCourseName.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
-                            this.lblDefinition.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
+                            this.lblDownloadSize.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
+                            this.lblCourseName.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
+                            this.lblDefinition.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
                         });
                     }
                 }
@@ -594,10 +593,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                         this.Dispatcher.Invoke(() =>
                         {
                             this.txtDownloadSpeed.Text = "等待下载";
-                            this.txtDownloadSpeed.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
-                            this.lblCourseName.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
-                            this.lblDownloadSize.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
-                            this.lblDefinition.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
+                            this.txtDownloadSpeed.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5934"));
+                            this.lblCourseName.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
+                            this.lblDownloadSize.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
+                            this.lblDefinition.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#A0A0A0"));
                         });
                     }
                 }
@@ -622,13 +621,13 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                         string clear = string.Empty;
                         switch (realBitRate)
                         {
-                            case 1:
+                            case (int)EnumVideoQuality.标清:
                                 clear = "标清";
                                 break;
-                            case 2:
+                            case (int)EnumVideoQuality.高清:
                                 clear = "高清";
                                 break;
-                            case 3:
+                            case (int)EnumVideoQuality.超清:
                                 clear = "超清";
                                 break;
                         }
@@ -688,7 +687,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                 {
                     // Starts when the saved state is not finished, or the file is gone. A finished
                     // lesson whose file exists is never downloaded again.
-                    if (DownLoadJoint.IsDownloadState == 0
+                    if (DownLoadJoint.IsDownloadState == (int)EnumDownloadState.未完成
                         || isExistence == false)
                     {
                         this.IsDownloadState = true;
@@ -800,15 +799,15 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                 switch (DownLoadJoint.Clear)
                 {
                     case "标清":
-                        BitRate = 1;
+                        BitRate = (int)EnumVideoQuality.标清;
                         this.lblDefinition.Content = "标清";
                         break;
                     case "高清":
-                        BitRate = 2;
+                        BitRate = (int)EnumVideoQuality.高清;
                         this.lblDefinition.Content = "高清";
                         break;
                     case "超清":
-                        BitRate = 3;
+                        BitRate = (int)EnumVideoQuality.超清;
                         this.lblDefinition.Content = "超清";
                         break;
                 }
