@@ -15,10 +15,10 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
     /// </summary>
     public partial class FirstItemControl : UserControl
     {
+        private ILog logger = log4net.LogManager.GetLogger(typeof(FirstItemControl));
         /// <summary>
         /// Holds the records of one day. The first record sets the date labels.
         /// </summary>
-        private ILog logger = log4net.LogManager.GetLogger(typeof(FirstItemControl));
         public List<VideoPlayRecord> PlayRecordItem { get; set; }
 
         public FirstItemControl()
@@ -42,12 +42,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
             {
                 if (PlayRecordItem.Count > 0)
                 {
-                    LoadFirstCoutse();
+                    LoadFirstCourse();
                 }
 
                 if (PlayRecordItem.Count > 1)
                 {
-                    LoadOtherCoutse();
+                    LoadOtherCourse();
                 }
             }
             catch (Exception ex)
@@ -78,7 +78,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
             }
         }
 
-        private void LoadFirstCoutse()
+        private void LoadFirstCourse()
         {
             try
             {
@@ -97,7 +97,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
             }
         }
 
-        private void LoadOtherCoutse()
+        private void LoadOtherCourse()
         {
             try
             {
