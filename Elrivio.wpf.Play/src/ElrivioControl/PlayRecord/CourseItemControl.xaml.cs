@@ -20,12 +20,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
     /// </summary>
     public partial class CourseItemControl : UserControl
     {
+        private ILog logger = log4net.LogManager.GetLogger(typeof(CourseItemControl));
+
         /// <summary>
         /// Fills the row from PlayRecord when the control loads. PlayRecord must be assigned before
         /// the control is added to the visual tree.
         /// </summary>
-        private ILog logger = log4net.LogManager.GetLogger(typeof(CourseItemControl));
-
         public VideoPlayRecord PlayRecord { get; set; }
 
         public CourseItemControl()
@@ -170,9 +170,9 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
 
                                          if (playClass != null)
                                          {
-                                             int joint_index = classDetailList.MyClassChapter[i].MyClassDetail.FindIndex(k => k.outerVideoId == this.PlayRecord.OuterVideoId);
+                                             int jointIndex = classDetailList.MyClassChapter[i].MyClassDetail.FindIndex(k => k.outerVideoId == this.PlayRecord.OuterVideoId);
                                              this.PlayRecord.ChapterIndex = (i + 1).ToString();
-                                             this.PlayRecord.JointIndex = (joint_index + 1).ToString();
+                                             this.PlayRecord.JointIndex = (jointIndex + 1).ToString();
                                              break;
                                          }
                                      }
