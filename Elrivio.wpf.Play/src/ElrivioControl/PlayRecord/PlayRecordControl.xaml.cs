@@ -72,9 +72,9 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
                     {
                         // This runs inside the progress window's work delegate, so every UI change
                         // below goes through the Dispatcher.
-                        string _userid = Gload.GetInstance().UserInfo.UserId;
+                        string userId = Gload.GetInstance().UserInfo.UserId;
                         //调用服务删除DB数据
-                        IocContainer.GetInstance().Resolve<IVideoPlayRecordService>().Delete(_userid);
+                        IocContainer.GetInstance().Resolve<IVideoPlayRecordService>().Delete(userId);
                         //通知服从删除学习记录
                         Gload.GetInstance().NoticeDelstudylogService();
                         //ui线程执行
@@ -144,7 +144,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
                         }
                         btnClearPlayLog.IsEnabled = true;
                         PanelMsg.Visibility = Visibility.Collapsed;
-                        LadPlayRecord();
+                        LoadPlayRecord();
                     })).Wait();//同步等候完成后再修改进度状态
 
                 }, "正在玩命的加载，请稍后...");
@@ -170,36 +170,36 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
         /// <summary>
         /// 加载图文GD
         /// </summary>
-        void LadPlayRecord()
+        void LoadPlayRecord()
         {
             try
             {
                 //清空
                 panelControl.Children.Clear();
                 //显示前10条数据
-                List<VideoPlayRecord> _videoPlayRecordList = playRecordList.Take(10).ToList();
+                List<VideoPlayRecord> videoPlayRecordList = playRecordList.Take(10).ToList();
                 //分组播放日期
-                List<string> dateList = _videoPlayRecordList.Select(x => x.PlayDate.ToString("yyyy-MM-dd")).Distinct().ToList();
+                List<string> dateList = videoPlayRecordList.Select(x => x.PlayDate.ToString("yyyy-MM-dd")).Distinct().ToList();
                 // Only the first 10 records are shown, grouped by calendar day in the order each
                 // day first appears; five records over two days make two groups.
                 for (int i = 0; i < dateList.Count; i++)
                 {
                     // Within a day the records are ordered newest first.
-                    List<VideoPlayRecord> _List = _videoPlayRecordList.Where(x => x.PlayDate.ToString("yyyy-MM-dd") == dateList[i]).OrderByDescending(x => x.PlayDate).ToList();
-                    FirstItemControl _PlayRecordControl = new FirstItemControl();
-                    _PlayRecordControl.PlayRecordItem = _List;
+                    List<VideoPlayRecord> dayRecordList = videoPlayRecordList.Where(x => x.PlayDate.ToString("yyyy-MM-dd") == dateList[i]).OrderByDescending(x => x.PlayDate).ToList();
+                    FirstItemControl firstItemControl = new FirstItemControl();
+                    firstItemControl.PlayRecordItem = dayRecordList;
                     // Only the first group gets a 15-unit top margin.
                     if (i == 0)
                     {
-                        _PlayRecordControl.Margin = new Thickness(0, 15, 0, 0);
+                        firstItemControl.Margin = new Thickness(0, 15, 0, 0);
                     }
                     // A separator is added only after a single-record group that is not the last
                     // group.
-                    if (_List.Count == 1 && (i + 1) != dateList.Count)
+                    if (dayRecordList.Count == 1 && (i + 1) != dateList.Count)
                     {
-                        _PlayRecordControl.SetSeparate();
+                        firstItemControl.SetSeparate();
                     }
-                    panelControl.Children.Add(_PlayRecordControl);
+                    panelControl.Children.Add(firstItemControl);
                 }
             }
             catch (Exception ex)
