@@ -37,7 +37,7 @@ namespace Elrivio.Comm
         /// <param name="filter">文件过滤，如 *.txt</param>
         /// <param name="includeSubdirectories">是否包含子文件夹</param>
         /// <param name="enableRaisingEvents">是否启用事件</param>
-        public void WatcherStrat(string path, string filter, bool includeSubdirectories, bool enableRaisingEvents)
+        public void WatcherStart(string path, string filter, bool includeSubdirectories, bool enableRaisingEvents)
         {
             try
             {

@@ -50,7 +50,7 @@ namespace Elrivio.WindowService
             }
             var fileEventListener = new FileEventListener();
             // Only .txt files count as signals, and their contents are never read.
-            fileEventListener.WatcherStrat(dirPath, "*.txt", true, true);
+            fileEventListener.WatcherStart(dirPath, "*.txt", true, true);
             fileEventListener.FileCreatedEvent += FileEventListener_FileCreatedEvent;
         }
 
@@ -63,7 +63,7 @@ namespace Elrivio.WindowService
                 try
                 {
                     logger.Info($"上传最新听课记录");
-                    IocContainer.GetInstance().Resolve<IVideoPlayRecordApiService>().SynNewsSytudytime();
+                    IocContainer.GetInstance().Resolve<IVideoPlayRecordApiService>().SynNewsStudytime();
                     if (File.Exists(filePath))
                     {
                         File.Delete(filePath);
@@ -89,7 +89,7 @@ namespace Elrivio.WindowService
             }
             logger.Info($"开启监听播放记录删除 "+ dirPath);
             var fileEventListener = new FileEventListener();
-            fileEventListener.WatcherStrat(dirPath, "*.txt", true, true);
+            fileEventListener.WatcherStart(dirPath, "*.txt", true, true);
             fileEventListener.FileCreatedEvent += FileEventListenerDelete_FileCreatedEvent;
         }
         private void FileEventListenerDelete_FileCreatedEvent(string filePath)
@@ -144,7 +144,7 @@ namespace Elrivio.WindowService
                     if (CommFunction.IsNetworkAvailable(""))
                     {
                         logger.Info($"设置进程终止时触发");
-                        IocContainer.GetInstance().Resolve<IVideoPlayRecordApiService>().SynSytudytime();
+                        IocContainer.GetInstance().Resolve<IVideoPlayRecordApiService>().SynStudytime();
                         IocContainer.GetInstance().Resolve<IVideoPlayRecordApiService>().Delstudylog();
                     }
                     this.Stop();

@@ -14,7 +14,7 @@ namespace Elrivio.Tests
             string dir = Path.Combine(Path.GetTempPath(), "watch-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             var listener = new FileEventListener();
-            listener.WatcherStrat(dir, "*.txt", true, true);
+            listener.WatcherStart(dir, "*.txt", true, true);
             var seen = new System.Collections.Concurrent.BlockingCollection<string>();
             listener.FileCreatedEvent += path => seen.Add(path);
 

@@ -115,7 +115,7 @@ namespace Elrivio.Tests
             Resolve<ILoginService>().SaveOrUpdateLoginAuto(new LoginAuto { UserId = WindowServiceFixture.UserId, UserName = "student2" });
             Resolve<IVideoPlayRecordService>().Save(NewRecord("520", "41"));
             Resolve<IVideoPlayRecordService>().Save(NewRecord("530", "51"));
-            Resolve<IVideoPlayRecordApiService>().SynSytudytime();
+            Resolve<IVideoPlayRecordApiService>().SynStudytime();
             // 播放器删除 520 的记录；530 的记录在本机丢失，只在服务器上
             VideoPlayRecord deleted = Resolve<IVideoPlayRecordService>().GetByMyClassIdAndTeacherId("520", "41", WindowServiceFixture.UserId);
             Resolve<IVideoPlayRecordService>().Delete(WindowServiceFixture.UserId, deleted.Id);

@@ -8,12 +8,12 @@ namespace Elrivio.Service.API
         /// <summary>
         /// 上传每个用户最新一条未同步的播放记录及其学习时长
         /// </summary>
-        void SynNewsSytudytime();
+        void SynNewsStudytime();
 
         /// <summary>
         /// 上传全部未同步的播放记录及其学习时长
         /// </summary>
-        void SynSytudytime();
+        void SynStudytime();
 
         /// <summary>
         /// 把本地删除的播放记录在服务器上删除，然后清除这些本地记录

@@ -25,7 +25,7 @@ namespace Elrivio.Service.API
         /// <summary>
         /// 上传每个用户最新一条未同步的播放记录及其学习时长
         /// </summary>
-        public void SynNewsSytudytime()
+        public void SynNewsStudytime()
         {
             try
             {
@@ -43,7 +43,7 @@ namespace Elrivio.Service.API
         /// <summary>
         /// 上传全部未同步的播放记录及其学习时长
         /// </summary>
-        public void SynSytudytime()
+        public void SynStudytime()
         {
             try
             {
