@@ -24,7 +24,7 @@ namespace Elrivio.Comm
         /// 获取正在运行的本程序的其他实例，没有返回 null
         /// </summary>
         /// <returns></returns>
-        public static Process RuningInstance()
+        public static Process RunningInstance()
         {
             Process current = Process.GetCurrentProcess();
             foreach (Process process in Process.GetProcessesByName(current.ProcessName))

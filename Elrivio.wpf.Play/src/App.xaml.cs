@@ -52,7 +52,7 @@ namespace Elrivio.wpf.Play
             // base.OnStartup raises Startup, so App_Startup (timer, container build) runs first,
             // even in a copy about to exit.
             base.OnStartup(e);
-            Process instance = SoftHelper.RuningInstance();  //获取正在运行的实例，没有运行的实例返回null;
+            Process instance = SoftHelper.RunningInstance();  //获取正在运行的实例，没有运行的实例返回null;
             if (instance == null)
             {
                 log4net.Config.XmlConfigurator.ConfigureAndWatch(new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "log4net.config"));
