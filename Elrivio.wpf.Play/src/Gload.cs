@@ -210,7 +210,7 @@ namespace Elrivio.wpf.Play
         /// <summary>
         /// 通知windows服务去同步今日学习时间和同步最近观看记录
         /// </summary>
-        public void NoticeSynNewsSytudytimeService()
+        public void NoticeSynNewsStudytimeService()
         {
             string pathDir = AppDomain.CurrentDomain.BaseDirectory + "PlayLog";//生成文件路径
             if (!System.IO.Directory.Exists(pathDir))//判断文件夹是否存在

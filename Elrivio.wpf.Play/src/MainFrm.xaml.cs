@@ -199,7 +199,7 @@ namespace Elrivio.wpf.Play
         /// <summary>
         /// 未检测到关闭进程返回值
         /// </summary>
-        public IntPtr WpfHandleWinowMsg(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        public IntPtr WpfHandleWindowMsg(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             //判断是否前关闭消息（用于检查当前程序是否存在）
             if (!isLoginOut && msg == WM_DESTROY)
@@ -218,7 +218,7 @@ namespace Elrivio.wpf.Play
             {
                 IntPtr hWnd = new WindowInteropHelper(this).Handle;
                 HwndSource hWndSource = HwndSource.FromHwnd(hWnd);
-                hWndSource.AddHook(WpfHandleWinowMsg);
+                hWndSource.AddHook(WpfHandleWindowMsg);
             }
             catch (Exception ex)
             {
@@ -346,7 +346,7 @@ namespace Elrivio.wpf.Play
                 ClearEvent();
                 Gload.GetInstance().StopService();     //结束视频看课加码的定时器
                 Gload.GetInstance().NoticeDelstudylogService();  //发送服务将学习时长日志文件上传给PC后台
-                Gload.GetInstance().NoticeSynNewsSytudytimeService();   //发送服务让PC后台将学习时长日志记录到学习时长表并同步到云校
+                Gload.GetInstance().NoticeSynNewsStudytimeService();   //发送服务让PC后台将学习时长日志记录到学习时长表并同步到云校
 
                 LoginFrm login = new LoginFrm();
                 login.Action = "SignOut";

@@ -1788,7 +1788,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     IocContainer.GetInstance().Resolve<IVideoPlayRecordService>().Save(vpr);
                 }
                 GloadEvent.ReRefreshPlayRecordHandle();
-                Gload.GetInstance().NoticeSynNewsSytudytimeService();
+                Gload.GetInstance().NoticeSynNewsStudytimeService();
             }
             catch (Exception ex)
             {
