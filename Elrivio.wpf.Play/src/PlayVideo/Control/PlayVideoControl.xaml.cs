@@ -311,7 +311,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                         this.ClassDetailList.MyClassChapter.ForEach(x =>
                         {
                             MenuChapterControl menuChapterControl = new MenuChapterControl();
-                            menuChapterControl.TelescopicEvent += MenuChapterControl_TelescopicEvent;
+                            menuChapterControl.TelescopicEvent += UserControl_TelescopicEvent;
                             menuChapterControl.CourseChapter = x;
                             // The indices are searched only in the first chapter, while the index
                             // is still -1. If the lesson is not there, FindIndex gives -1 and the
@@ -339,7 +339,7 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
         /// 收缩事件
         /// </summary>
         /// <param name="userControl"></param>
-        private void MenuChapterControl_TelescopicEvent(UserControl userControl)
+        private void UserControl_TelescopicEvent(UserControl userControl)
         {
             try
             {
