@@ -26,15 +26,15 @@ namespace Elrivio.wpf.Play
             }
         }
 
-        public static event Action RelistEvent;
+        public static event Action ReLoginEvent;
         /// <summary>
         /// 重新登录处理方法
         /// </summary>
-        public static void RelistEventHandle()
+        public static void ReLoginEventHandle()
         {
-            if (RelistEvent != null)
+            if (ReLoginEvent != null)
             {
-                RelistEvent();
+                ReLoginEvent();
             }
         }
         public static event Action PlayVideoMyClassEvent;

@@ -107,7 +107,7 @@ namespace Elrivio.wpf.Play
                 this.SizeChanged += new SizeChangedEventHandler(MainFrm_SizeChanged);
 
                 GloadEvent.UserControlSwitchEvent += new Action<UserControl>(GloadEvent_UserControlSwitchEvent);
-                GloadEvent.RelistEvent += new Action(GloadEvent_RelistEvent);
+                GloadEvent.ReLoginEvent += new Action(GloadEvent_ReLoginEvent);
                 // The download manager is shared, so ClearEvent removes this subscription when the
                 // window closes on logout.
                 Gload.GetInstance().DownLoadManage.OnHardDiskErrorEvent += new Action<string>(DownLoadManage_OnHardDiskErrorEvent);
@@ -128,7 +128,7 @@ namespace Elrivio.wpf.Play
                 // Removing a new delegate works because delegate equality compares target and
                 // method, so it matches the instance added in RegistrationEvent.
                 GloadEvent.UserControlSwitchEvent -= new Action<UserControl>(GloadEvent_UserControlSwitchEvent);
-                GloadEvent.RelistEvent -= new Action(GloadEvent_RelistEvent);
+                GloadEvent.ReLoginEvent -= new Action(GloadEvent_ReLoginEvent);
                 Gload.GetInstance().DownLoadManage.OnHardDiskErrorEvent -= new Action<string>(DownLoadManage_OnHardDiskErrorEvent);
             }
             catch (Exception ex)
@@ -138,7 +138,7 @@ namespace Elrivio.wpf.Play
         }
         #endregion
 
-        private void GloadEvent_RelistEvent()
+        private void GloadEvent_ReLoginEvent()
         {
             try
             {

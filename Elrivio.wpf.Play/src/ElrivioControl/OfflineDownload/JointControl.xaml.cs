@@ -145,12 +145,12 @@ namespace Elrivio.wpf.Play.ElrivioControl.OfflineDownload
                                     messageBox.Owner = Gload.GetInstance().MainFrm;
                                     messageBox.Msg = msg;
                                     bool? result = messageBox.ShowDialog();
-                                    // Confirming the refusal dialog raises the relist event,
+                                    // Confirming the refusal dialog raises the re-login event,
                                     // marked as exit. Closing it any other way only aborts
                                     // playback.
                                     if (result.GetValueOrDefault() == true)
                                     {
-                                        GloadEvent.RelistEventHandle();//退出
+                                        GloadEvent.ReLoginEventHandle();//退出
                                     }
                                     return;
                                 }

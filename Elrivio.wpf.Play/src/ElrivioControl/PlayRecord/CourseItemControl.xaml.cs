@@ -149,7 +149,7 @@ namespace Elrivio.wpf.Play.ElrivioControl.PlayRecord
                                  messageBox.Msg = msg;
                                  if (messageBox.ShowDialog() == true)
                                  {
-                                     GloadEvent.RelistEventHandle();
+                                     GloadEvent.ReLoginEventHandle();
                                  }
                              }
                              else

@@ -160,11 +160,11 @@ namespace Elrivio.wpf.Play.ElrivioControl.MyClass.CourseDetails
                         mbox.Owner = Gload.GetInstance().MainFrm;
                         mbox.Msg = msg;
 
-                        // If the student confirms the refusal message, the global relist event is
+                        // If the student confirms the refusal message, the global re-login event is
                         // raised.
                         if (mbox.ShowDialog() == true)
                         {
-                            GloadEvent.RelistEventHandle();
+                            GloadEvent.ReLoginEventHandle();
                         }
                     }
                     else
