@@ -871,7 +871,7 @@ namespace Elrivio.wpf.Play
                                                       string directoryName = string.Empty;
                                                       //判断视频是否删除或需要下载的
                                                       if (!Gload.GetInstance().DownLoadManage.IsVideoExistence(downloadItem.outerVideoId, downloadItem.VideoFilePath, ref indexOfClear, ref directoryName)
-                                                          || downloadItem.IsDownloadState == (int)EnumDowloadState.NoSelect)
+                                                          || downloadItem.IsDownloadState == (int)EnumDownloadState.未完成)
                                                       {
                                                           /////通过数据库获取下载清晰度
                                                           switch (downloadItem.Clear)
