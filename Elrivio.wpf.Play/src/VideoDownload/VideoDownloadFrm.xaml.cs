@@ -206,13 +206,13 @@ namespace Elrivio.wpf.Play.VideoDownload
                             switch (definition)
                             {
                                 case "标清":
-                                    clear = 1;
+                                    clear = (int)EnumVideoQuality.标清;
                                     break;
                                 case "高清":
-                                    clear = 2;
+                                    clear = (int)EnumVideoQuality.高清;
                                     break;
                                 case "超清":
-                                    clear = 3;
+                                    clear = (int)EnumVideoQuality.超清;
                                     break;
                             }
                             //添加到数据库

@@ -860,13 +860,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (downloadItem.Clear)
                     {
                         case "超清":
-                            bitRate = 3;
+                            bitRate = (int)EnumVideoQuality.超清;
                             break;
                         case "高清":
-                            bitRate = 2;
+                            bitRate = (int)EnumVideoQuality.高清;
                             break;
                         case "标清":
-                            bitRate = 1;
+                            bitRate = (int)EnumVideoQuality.标清;
                             break;
                     }
 
@@ -877,13 +877,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (btnDefinition.Content.ToString())
                     {
                         case "超清":
-                            bitRate = 3;
+                            bitRate = (int)EnumVideoQuality.超清;
                             break;
                         case "高清":
-                            bitRate = 2;
+                            bitRate = (int)EnumVideoQuality.高清;
                             break;
                         case "标清":
-                            bitRate = 1;
+                            bitRate = (int)EnumVideoQuality.标清;
                             break;
                     }
                 }
@@ -953,13 +953,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (downloadItem.Clear)
                     {
                         case "超清":
-                            bitRate = 3;
+                            bitRate = (int)EnumVideoQuality.超清;
                             break;
                         case "高清":
-                            bitRate = 2;
+                            bitRate = (int)EnumVideoQuality.高清;
                             break;
                         case "标清":
-                            bitRate = 1;
+                            bitRate = (int)EnumVideoQuality.标清;
                             break;
                     }
 
@@ -969,13 +969,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (btnDefinition.Content.ToString())
                     {
                         case "超清":
-                            bitRate = 3;
+                            bitRate = (int)EnumVideoQuality.超清;
                             break;
                         case "高清":
-                            bitRate = 2;
+                            bitRate = (int)EnumVideoQuality.高清;
                             break;
                         case "标清":
-                            bitRate = 1;
+                            bitRate = (int)EnumVideoQuality.标清;
                             break;
                     }
                 }
@@ -1012,13 +1012,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (downloadItem.Clear)
                     {
                         case "超清":
-                            bitRate = 3;
+                            bitRate = (int)EnumVideoQuality.超清;
                             break;
                         case "高清":
-                            bitRate = 2;
+                            bitRate = (int)EnumVideoQuality.高清;
                             break;
                         case "标清":
-                            bitRate = 1;
+                            bitRate = (int)EnumVideoQuality.标清;
                             break;
                     }
 
@@ -1028,13 +1028,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                     switch (btnDefinition.Content.ToString())
                     {
                         case "超清":
-                            bitRate = 3;
+                            bitRate = (int)EnumVideoQuality.超清;
                             break;
                         case "高清":
-                            bitRate = 2;
+                            bitRate = (int)EnumVideoQuality.高清;
                             break;
                         case "标清":
-                            bitRate = 1;
+                            bitRate = (int)EnumVideoQuality.标清;
                             break;
                     }
                 }
@@ -1143,13 +1143,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                             switch (downloadItem.Clear)
                             {
                                 case "超清":
-                                    bitRate = 3;
+                                    bitRate = (int)EnumVideoQuality.超清;
                                     break;
                                 case "高清":
-                                    bitRate = 2;
+                                    bitRate = (int)EnumVideoQuality.高清;
                                     break;
                                 case "标清":
-                                    bitRate = 1;
+                                    bitRate = (int)EnumVideoQuality.标清;
                                     break;
                                 default:
                                     break;
@@ -1205,17 +1205,17 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 // from the one requested.
                 switch (playRet)
                 {
-                    case 3:
+                    case (int)EnumVideoQuality.超清:
                         this.btnDefinition.Content = "超清";
                         btnHighDefinition.Tag = btnHighDefinition.Content;
                         btnHighDefinition.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5939"));
                         break;
-                    case 2:
+                    case (int)EnumVideoQuality.高清:
                         this.btnDefinition.Content = "高清";
                         btnflv.Tag = btnflv.Content;
                         btnflv.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5939"));
                         break;
-                    case 1:
+                    case (int)EnumVideoQuality.标清:
                         this.btnDefinition.Content = "标清";
                         btnFluent.Tag = btnFluent.Content;
                         btnFluent.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ED5939"));
@@ -1741,13 +1741,13 @@ namespace Elrivio.wpf.Play.PlayVideo.Control
                 switch (btnDefinition.Content.ToString())
                 {
                     case "超清":
-                        bitRate = 3;
+                        bitRate = (int)EnumVideoQuality.超清;
                         break;
                     case "高清":
-                        bitRate = 2;
+                        bitRate = (int)EnumVideoQuality.高清;
                         break;
                     case "标清":
-                        bitRate = 1;
+                        bitRate = (int)EnumVideoQuality.标清;
                         break;
                 }
                 string userId = Gload.GetInstance().UserInfo.UserId;
